@@ -1,0 +1,47 @@
+using UnityEngine;
+using Desynched.AI;
+using Desynched.Player;
+using System;
+using UnityEngine.AI;
+
+namespace Desynched.AI
+{
+    [CreateAssetMenu(menuName = "AI/Actions/GetRandomPatrolPoints")]
+    public class GetRandomPatrolPointsAction : Action
+    {
+
+        public override void Act(StateController controller, float deltaTime)
+        {
+            GetRandomPatrolPoints(controller);
+        }
+
+        public override void OnStateEnter(StateController controller) { }
+
+        public override void OnStateExit(StateController controller) { }
+
+        public void GetRandomPatrolPoints(StateController controller)
+        {
+            // Points are generated only while the list is short. Each run adds a full batch of
+            // numberOfPatrolPoints.
+            if (controller.patrolPointList.Count < controller.numberOfPatrolPoints)
+            {
+                for (int i = 0; i < controller.numberOfPatrolPoints; i++)
+                {
+                    // Samples within 4 units of the world origin, not of the enemy.
+                    Vector3 randomDir = UnityEngine.Random.insideUnitCircle * 4f;
+
+                    Debug.Log("randomDIR: " + randomDir);
+
+                    NavMeshHit hit;
+                    // The result of SamplePosition is ignored. If nothing is found within 4 units,
+                    // hit.position is still added.
+                    NavMesh.SamplePosition(randomDir, out hit, 4f, NavMesh.AllAreas);
+
+                    controller.patrolPointList.Add(hit.position);
+                    Debug.Log("PatrolPOINTLIST: " + controller.patrolPointList.Count);
+                }
+            }
+        }
+
+    }
+}
