@@ -1,7 +1,6 @@
 using UnityEngine;
 using Desynched.AI;
 using Mirror;
-using System;
 using Desynched.Health;
 using Desynched.Units;
 

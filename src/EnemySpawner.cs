@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Desynched.Core;
 using Mirror;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Desynched.AI;
 using Desynched.Units.Enemies;

@@ -1,4 +1,3 @@
-using System;
 using Desynched.AI;
 using UnityEngine;
 

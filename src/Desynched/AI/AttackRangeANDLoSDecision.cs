@@ -36,7 +36,7 @@ namespace Desynched.AI
         private bool CheckLineOfSight(StateController controller)
         {
             Debug.DrawRay(controller.Pawn.transform.position,
-                controller.Pawn.AimDirection * 100, Color.blue, Time.deltaTime);
+                controller.Pawn.AimDirection * 100, Color.blue, UnityEngine.Time.deltaTime);
 
             // The ray follows the aim direction, not the direction to the player, so it only
             // passes when the aim already points at a hostile target.

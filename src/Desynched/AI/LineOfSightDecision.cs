@@ -15,7 +15,7 @@ namespace Desynched.AI
         private bool CheckLineOfSight(StateController controller)
         {
             Debug.DrawRay(controller.Pawn.transform.position,
-                controller.Pawn.AimDirection * 100, Color.blue, Time.deltaTime);
+                controller.Pawn.AimDirection * 100, Color.blue, UnityEngine.Time.deltaTime);
 
             // Only these two layers can block or be hit, so other layers are seen through.
             int mask = LayerMask.GetMask(new string[] { "Default", "Player_Synched" } );

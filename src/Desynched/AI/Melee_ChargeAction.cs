@@ -1,4 +1,3 @@
-using Desynched.Food.Fruits;
 using Desynched.Player;
 using Desynched.Time;
 using Desynched.Units.Enemies;

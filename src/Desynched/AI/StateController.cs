@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Desynched.Controller;
-using Desynched.Cursors;
 using Desynched.Network;
 using Desynched.Time;
 using Desynched.Units;
-using Inventory.Model;
 using Mirror;
-using Units;
 using UnityEngine;
 using UnityEngine.AI;
 using Desynched.Weapons;

@@ -16,8 +16,10 @@ namespace Desynched.Health {
 
 		[SerializeField] [ReadOnly] [SyncVar(hook = nameof(Hook_OnCurrentHealthSyncVar))]
 		protected float currentHealth;
+		public float NetworkcurrentHealth { get => currentHealth; set => GeneratedSyncVarSetter(value, ref currentHealth, 1UL << 0, Hook_OnCurrentHealthSyncVar); }
 
 		[SyncVar] protected float maxHealth;
+		public float NetworkmaxHealth { get => maxHealth; set => GeneratedSyncVarSetter(value, ref maxHealth, 1UL << 1, null); }
 		protected int invulnerableTicksOnHit;
 
 		private readonly Dictionary<int, bool> invulnerabilityTicks = new Dictionary<int, bool>();

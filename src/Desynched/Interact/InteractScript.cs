@@ -257,6 +257,7 @@ namespace Desynched.Interact
         private GameObject _Prefab;
 
         [ReadOnly, SyncVar(hook = nameof(Hook_OnLeverActiveChanged))] public bool LeverIsActivated;
+        public bool NetworkLeverIsActivated { get => LeverIsActivated; set => GeneratedSyncVarSetter(value, ref LeverIsActivated, 1UL << 7, Hook_OnLeverActiveChanged); }
 
         [SerializeField] private bool CanBeHitByProjectile;
         private bool SyncVisualsApplied = false;
@@ -308,7 +309,7 @@ namespace Desynched.Interact
             if (IsCopy) return;
             
             SetVisuals(_startActive, false);
-            CreateCopy(TimeObjectType.Present);
+            CreateCopy(TimeObjectType.Desync);
         }
         
         public override void OnStartServer()

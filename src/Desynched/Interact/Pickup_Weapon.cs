@@ -17,6 +17,7 @@ namespace Desynched.Interact {
 		private static readonly int DesyncEffect = Shader.PropertyToID("DesyncEffect");
 
 		[SyncVar] public string WeaponName;
+		public string NetworkWeaponName { get => WeaponName; set => GeneratedSyncVarSetter(value, ref WeaponName, 1UL << 0, null); }
 
 		private SpriteRenderer _spriteRenderer;
 		private GameObject _weaponPrefab;

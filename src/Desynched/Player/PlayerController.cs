@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Desynched.Player.Abilities;
 using Desynched.Network;
-using Desynched.ScriptMachines;
 using Desynched.Time;
 using Desynched.Inputs;
 using Desynched.Audio;
@@ -20,6 +19,7 @@ namespace Desynched.Player
     {
         [SyncVar]
         public int PlayerId = -1;
+        public int NetworkPlayerId { get => PlayerId; set => GeneratedSyncVarSetter(value, ref PlayerId, 1UL << 0, null); }
         [SerializeField] GameObject Player1Prefab;
         [SerializeField] GameObject Player2Prefab;
         [SyncVar] public PlayerData _LocalPlayerData;

@@ -7,7 +7,6 @@ using Desynched.Interact;
 using Desynched.Network;
 using Desynched.Time;
 using Desynched.Units;
-using Desynched.VisualEffects;
 using Mirror;
 using UnityEngine;
 

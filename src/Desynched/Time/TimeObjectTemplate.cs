@@ -6,7 +6,7 @@ using UnityEngine.Serialization;
 
 namespace Desynched.Time
 {
-    public abstract class TimeObjectTemplate : NetworkBehaviour
+    public abstract class TimeObjectTemplate : NetworkBehaviour, ITimeObject
     {
         #region VARIABLES 
 
@@ -24,9 +24,11 @@ namespace Desynched.Time
         
         [SyncVar, ReadOnly]
         public TimeObjectType _timeObjectType;
+        public TimeObjectType Network_timeObjectType { get => _timeObjectType; set => GeneratedSyncVarSetter(value, ref _timeObjectType, 1UL << 0, null); }
         
         [SyncVar(hook = nameof(Hook_OnTimeModeChanged)), SerializeField, ReadOnly]
         protected TimeMode _TimeMode;
+        public TimeMode Network_TimeMode { get => _TimeMode; set => GeneratedSyncVarSetter(value, ref _TimeMode, 1UL << 1, Hook_OnTimeModeChanged); }
         
         protected ITimeObject _desyncCopy;
         protected ITimeObject _syncCopy;
@@ -36,17 +38,21 @@ namespace Desynched.Time
         [SyncVar(hook = nameof(Hook_OnDesyncCopyNetIdChanged)),
          SerializeField]
         protected uint _desyncCopyNetId;
+        public uint Network_desyncCopyNetId { get => _desyncCopyNetId; set => GeneratedSyncVarSetter(value, ref _desyncCopyNetId, 1UL << 2, Hook_OnDesyncCopyNetIdChanged); }
         [ReadOnly]
         [SyncVar(hook = nameof(Hook_OnPresentObjNetIdChanged)),
          SerializeField]
         protected uint _presentObjectNetId;
+        public uint Network_presentObjectNetId { get => _presentObjectNetId; set => GeneratedSyncVarSetter(value, ref _presentObjectNetId, 1UL << 3, Hook_OnPresentObjNetIdChanged); }
         [ReadOnly]
         [SyncVar(hook = nameof(Hook_OnSyncCopyNetIdChanged)),
          SerializeField]
         protected uint _syncCopyNetId;
+        public uint Network_syncCopyNetId { get => _syncCopyNetId; set => GeneratedSyncVarSetter(value, ref _syncCopyNetId, 1UL << 4, Hook_OnSyncCopyNetIdChanged); }
         
         [SyncVar(hook = nameof(Hook_OnIsActiveChanged)), SerializeField, ReadOnly]
         public bool IsActive;
+        public bool NetworkIsActive { get => IsActive; set => GeneratedSyncVarSetter(value, ref IsActive, 1UL << 5, Hook_OnIsActiveChanged); }
         
         [SerializeField, ReadOnly]
         protected bool VisibleToClient;
@@ -83,6 +89,7 @@ namespace Desynched.Time
         
         [SyncVar(hook = nameof(Hook_OnSynchedPhysicsDataChanged))]
         private PhysicsData _synchedPhysicsData;
+        public PhysicsData Network_synchedPhysicsData { get => _synchedPhysicsData; set => GeneratedSyncVarSetter(value, ref _synchedPhysicsData, 1UL << 6, Hook_OnSynchedPhysicsDataChanged); }
         /// <summary>
         /// This is the unscaled velocity and the simulated flag. Every instance reads from it,
         /// while the SyncVar above only carries it over the network.
@@ -448,7 +455,7 @@ namespace Desynched.Time
             }
             
             Debug.Log(name + " erase existence");
-            TimeManager.EraseExistence(this, tick: 0, new TimeActionArgs());
+            TimeManager.EraseExistence(this, fromTick: 0, new TimeActionArgs());
             // Expects _desyncCopy to be assigned. Its GameObject is destroyed together with this
             // one.
             Destroy(((MonoBehaviour)_desyncCopy).gameObject);

@@ -1,5 +1,4 @@
 using System;
-using Desynched.Math;
 using Mirror;
 using UnityEngine;
 

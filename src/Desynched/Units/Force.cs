@@ -6,7 +6,7 @@ namespace Desynched.Units
     [Serializable]
     public class Force
     {
-        public readonly float Duration_Total;
+        public float Duration_Total;
         public float Duration_Remaining;
 
         public Vector2 TotalDistanceMoved;

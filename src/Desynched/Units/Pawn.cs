@@ -32,6 +32,7 @@ namespace Desynched.Units
         [SyncVar]
         [HideInInspector]
         public Controller.PawnController PawnController;
+        public Controller.PawnController NetworkPawnController { get => PawnController; set => GeneratedSyncVarSetter(value, ref PawnController, 1UL << 7, null); }
 
         [HideInInspector]
         public bool IsFlipped = false;
@@ -49,6 +50,7 @@ namespace Desynched.Units
         [SyncVar(hook = nameof(Hook_OnEquippedWeaponGOChanged))]
         [HideInInspector]
         public GameObject EquippedWeaponGO;
+        public GameObject NetworkEquippedWeaponGO { get => EquippedWeaponGO; set => GeneratedSyncVarSetter(value, ref EquippedWeaponGO, 1UL << 8, Hook_OnEquippedWeaponGOChanged); }
 
         public Transform WeaponPivot;
 
@@ -141,7 +143,7 @@ namespace Desynched.Units
 
         public virtual void PlayStepSound()
         {
-            AudioManager.PlaySoundAtPosition(transform.position, "steps", _TimeMode, triggerEvent: false);
+            AudioManager.PlaySoundAtPosition(transform.position, "steps", _TimeMode, ignoreTimeMode: false);
         }
         #region TimeObject
 
@@ -414,6 +416,7 @@ namespace Desynched.Units
 
         [SyncVar(hook = nameof(Hook_IsAlive))]
         public bool IsAlive = true;
+        public bool NetworkIsAlive { get => IsAlive; set => GeneratedSyncVarSetter(value, ref IsAlive, 1UL << 9, Hook_IsAlive); }
 
         public virtual void ApplyForce(Force force)
         {

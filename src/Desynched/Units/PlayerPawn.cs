@@ -2,8 +2,6 @@ using UnityEngine;
 using Mirror;
 using Desynched.Network;
 using Desynched.Time;
-using Line = Desynched.Rendering.Line;
-using MessageLog = Desynched.UI.MessageLog;
 using Desynched.Health;
 using Desynched.DialogueSystem;
 using System;
@@ -46,6 +44,7 @@ namespace Desynched.Units
 
         [SyncVar(hook = nameof(Hook_AnimData))]
         private AnimationData AnimationData;
+        public AnimationData NetworkAnimationData { get => AnimationData; set => GeneratedSyncVarSetter(value, ref AnimationData, 1UL << 11, Hook_AnimData); }
 
         public GameObject StartWeaponPrefab;
 

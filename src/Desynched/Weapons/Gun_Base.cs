@@ -116,7 +116,7 @@ namespace Desynched.Weapons
             Magazine_Current--;
         }
 
-        private struct ShotData
+        public struct ShotData
         {
             public Vector2 Position;
             public Vector2 Direction;

@@ -4,6 +4,7 @@ using Desynched.AI;
 using Mirror;
 using UnityEngine;
 using UnityEngine.AI;
+using Action = System.Action;
 
 namespace Desynched.Level.Rooms
 {
