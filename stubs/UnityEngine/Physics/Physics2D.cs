@@ -57,6 +57,13 @@ namespace UnityEngine
     /// <summary>Queries on the default world: every loaded scene without its own physics, and DontDestroyOnLoad.</summary>
     public static class Physics2D
     {
+        /// <summary>The project's layer collision matrix: pairs of layers whose colliders never meet.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) World2D.ignored.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+            else World2D.ignored.Remove((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+        }
+
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = World2D.DefaultRaycastLayers)
             => World2D.Raycast(null, origin, direction, distance, layerMask).FirstOrDefault();
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = World2D.DefaultRaycastLayers)
@@ -101,7 +108,8 @@ namespace UnityEngine
         }
         static readonly Dictionary<(int, int), Contact> _contacts = new();
 
-        internal static void Reset() => _contacts.Clear();
+        internal static readonly HashSet<(int, int)> ignored = new();
+        internal static void Reset() { _contacts.Clear(); ignored.Clear(); }
 
         static List<GameObject> Objects(SceneRecord local)
         {
@@ -189,7 +197,8 @@ namespace UnityEngine
                 if (a.body is null && b.body is null || ReferenceEquals(a.body, b.body)) continue;
                 bool trigger = a.c.isTrigger || b.c.isTrigger;
                 if (!trigger && a.body?.BodyType != RigidbodyType2D.Dynamic && b.body?.BodyType != RigidbodyType2D.Dynamic) continue;
-                if (!a.shape.Overlaps(b.shape)) continue;
+                int la = a.c.gameObject.layer, lb = b.c.gameObject.layer;
+                if (ignored.Contains((Math.Min(la, lb), Math.Max(la, lb))) || !a.shape.Overlaps(b.shape)) continue;
                 int ia = a.c.GetInstanceID(), ib = b.c.GetInstanceID();
                 current[ia < ib ? (ia, ib) : (ib, ia)] = new Contact { a = a.c, b = b.c, trigger = trigger, world = local };
             }

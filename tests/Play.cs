@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game as play/ does, once per test: a fresh engine and its own save folder.</summary>
+static class Play
+{
+    public static void Start(bool keepSave = false)
+    {
+        if (!keepSave)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "desynched-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("DESYNCHED_DATA", data);
+        }
+        Program.RealTime = false;
+        StandIn.Reset();
+        Game.Setup();
+        SceneManager.LoadScene("MainMenu");
+        Frames(5);
+    }
+
+    public static void Run(params string[] commands)
+    {
+        foreach (var command in commands) Program.Command(command);
+    }
+
+    public static void Frames(int count) => Run("frames " + count);
+
+    public static void HostNewGame()
+    {
+        Start();
+        Run("click Play", "click Host", "click New", "frames 200");
+    }
+
+    public static GameObject Find(string name) => GameObject.Find(name);
+}
