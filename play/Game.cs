@@ -34,6 +34,9 @@ public static partial class Game
 
     public static T Get<T>(string name) where T : Object => (T)Assets[name];
 
+    /// <summary>The game's TCP port (DESYNCHED_PORT, else 7777); LAN discovery answers on it plus 40000.</summary>
+    public static int Port => int.TryParse(System.Environment.GetEnvironmentVariable("DESYNCHED_PORT"), out var port) ? port : 7777;
+
     /// <summary>Registers the build with the engine stand-in. Call after StandIn.Reset.</summary>
     public static void Setup()
     {
@@ -93,11 +96,19 @@ public static partial class Game
             "ResyncSpeedCurve", AnimationCurve.EaseInOut(0, 0, 1, 1));
         Assets["TimeManager"] = timeManager;
         Assets["FoundServerButton"] = FoundServerButtonPrefab();
-        AreaResources();
+        PickupResources();
+        WorldResources();
+        EnemyResources();
+        DialogueResources();
+        EffectResources();
     }
 
-    /// <summary>The Resources of the level's areas, added by the other parts of this class.</summary>
-    static partial void AreaResources();
+    // The prefabs and assets of the level's areas, each added by another part of this class.
+    static partial void PickupResources();
+    static partial void WorldResources();
+    static partial void EnemyResources();
+    static partial void DialogueResources();
+    static partial void EffectResources();
 
     static GameObject NetworkPrefab<T>(string name) where T : Component
     {
@@ -220,8 +231,8 @@ public static partial class Game
     static void MainMenu()
     {
         var manager = Go("NetworkManager");
-        var transport = manager.Add<TcpTransport>();
-        manager.Add<NetworkDiscovery>("transport", transport);
+        var transport = manager.Add<TcpTransport>("port", Port);
+        manager.Add<NetworkDiscovery>("transport", transport, "serverBroadcastListenPort", Port + 40000);
         manager.Add<DesynchedNetworkManager>(
             "offlineScene", "MainMenu", "autoCreatePlayer", false, "transport", transport,
             "playerPrefab", Get<GameObject>("PlayerController"),
@@ -335,11 +346,21 @@ public static partial class Game
         var spawn2 = Go("SpawnP2", start.transform, -2, -2).Add<PlayerSpawnPoint>("_spawnPointType", PlayerSpawnPoint.SpawnPointType.Player2);
         start.PlayerSpawnPoints = new List<PlayerSpawnPoint> { spawn1, spawn2 };
         levelManager.rooms = new List<Room> { start };
-        LevelAreas(levelManager);
+        PickupArea();
+        WorldArea(levelManager);
+        EnemyArea(levelManager);
+        DialogueArea();
+        TileArea();
+        EffectArea();
     }
 
-    /// <summary>The level's areas, added by the other parts of this class; each adds its rooms to the manager.</summary>
-    static partial void LevelAreas(LevelManager levelManager);
+    // The level's areas, each added by another part of this class; rooms join levelManager.rooms.
+    static partial void PickupArea();
+    static partial void WorldArea(LevelManager levelManager);
+    static partial void EnemyArea(LevelManager levelManager);
+    static partial void DialogueArea();
+    static partial void TileArea();
+    static partial void EffectArea();
 
     /// <summary>A room: its trigger area (a rectangle around x, y), fog-of-war shape and events.</summary>
     public static T Room<T>(string name, float x, float y, float width, float height) where T : Room

@@ -8,6 +8,9 @@ using UnityEngine.SceneManagement;
 /// <summary>Starts the game as play/ does, once per test: a fresh engine and its own save folder.</summary>
 static class Play
 {
+    /// <summary>A port of this test run's own, so runs side by side don't meet.</summary>
+    static readonly int TestPort = 20000 + Environment.ProcessId % 5000;
+
     public static void Start(bool keepSave = false)
     {
         if (!keepSave)
@@ -16,6 +19,7 @@ static class Play
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("DESYNCHED_DATA", data);
         }
+        Environment.SetEnvironmentVariable("DESYNCHED_PORT", TestPort.ToString());
         Program.RealTime = false;
         StandIn.Reset();
         Game.Setup();
