@@ -34,7 +34,7 @@ public static partial class Game
 
     public static T Get<T>(string name) where T : Object => (T)Assets[name];
 
-    /// <summary>The game's TCP port (DESYNCHED_PORT, else 7777); LAN discovery answers on it plus 40000.</summary>
+    /// <summary>The game's TCP port (DESYNCHED_PORT, else 7777); LAN discovery answers on 40000 plus its last four digits (47777).</summary>
     public static int Port => int.TryParse(System.Environment.GetEnvironmentVariable("DESYNCHED_PORT"), out var port) ? port : 7777;
 
     /// <summary>Registers the build with the engine stand-in. Call after StandIn.Reset.</summary>
@@ -92,8 +92,8 @@ public static partial class Game
         Assets["NetworkHelper"] = NetworkPrefab<NetworkHelper>("NetworkHelper");
         var timeManager = NetworkPrefab<TimeManager>("TimeManager");
         Set(timeManager.GetComponent<TimeManager>(),
-            "ResyncTimeScaleTargetCurve", AnimationCurve.EaseInOut(0, 0, 1, 1),
-            "ResyncSpeedCurve", AnimationCurve.EaseInOut(0, 0, 1, 1));
+            "ResyncTimeScaleTargetCurve", AnimationCurve.EaseInOut(0, 0.5f, 1, 1),
+            "ResyncSpeedCurve", AnimationCurve.EaseInOut(0, 0.5f, 1, 1));
         Assets["TimeManager"] = timeManager;
         Assets["FoundServerButton"] = FoundServerButtonPrefab();
         PickupResources();
@@ -232,7 +232,7 @@ public static partial class Game
     {
         var manager = Go("NetworkManager");
         var transport = manager.Add<TcpTransport>("port", Port);
-        manager.Add<NetworkDiscovery>("transport", transport, "serverBroadcastListenPort", Port + 40000);
+        manager.Add<NetworkDiscovery>("transport", transport, "serverBroadcastListenPort", Port % 10000 + 40000);
         manager.Add<DesynchedNetworkManager>(
             "offlineScene", "MainMenu", "autoCreatePlayer", false, "transport", transport,
             "playerPrefab", Get<GameObject>("PlayerController"),
@@ -264,7 +264,7 @@ public static partial class Game
     static void PlayerUI()
     {
         var ui = Canvas("PlayerUI");
-        ui.Add<CustomCanvasScaler>();
+        ui.Add<CustomCanvasScaler>("m_UiScaleMode", CanvasScaler.ScaleMode.ScaleWithScreenSize, "m_ReferenceResolution", new Vector2(480, 270));
         var health = Ui("PlayerHealth", ui.transform);
         var time = Ui("Time", ui.transform);
         var clock = Ui("Clock", time.transform);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -12,7 +13,7 @@ using UnityEngine.UI;
 /// The start: does the host's part of the Unity player. It registers the game's build, loads the
 /// first scene and runs frames at 60 per second, taking one command a line from standard input:
 /// frames N, click BUTTON, type FIELD TEXT, key KEY down|up, mouse X Y, button 0|1 down|up, quit.
-/// After the input ends it keeps running until the game quits.
+/// Between commands, and after the input ends, it keeps running until the game quits.
 /// </summary>
 public static class Program
 {
@@ -24,10 +25,19 @@ public static class Program
         StandIn.Reset();
         Game.Setup();
         SceneManager.LoadScene("MainMenu");
-        string line;
-        while (!StandIn.QuitRequested && (line = Console.ReadLine()) != null)
-            if (!Command(line)) break;
-        while (!StandIn.QuitRequested) Frame();
+        var input = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) input.Add(line);
+            input.CompleteAdding();
+        }) { IsBackground = true }.Start();
+        // Commands run as they arrive; while none is waiting, the game runs on.
+        while (!StandIn.QuitRequested)
+        {
+            if (!input.TryTake(out var line, (int)Math.Max(0, _frames * 1000 / 60 - Clock.ElapsedMilliseconds))) Frame();
+            else if (!Command(line)) return;
+        }
     }
 
     /// <summary>Runs one command line; false for quit.</summary>

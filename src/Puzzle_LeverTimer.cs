@@ -42,7 +42,9 @@ public class Puzzle_LeverTimer : MonoBehaviour
 
     public void LeverInactive()
     {
-        // Resets the shown time but does not stop the countdown.
+        // Stops the countdown and resets the shown time.
+        if (_countDown != null) StopCoroutine(_countDown);
+        _countDown = null;
         time = TimeToReach;
         OnTimeChanged?.Invoke(time);
     }

@@ -25,13 +25,13 @@ public class ShootInDirectionAction : Action
                 controller.Pawn.AimInput(Vector2.up, Vector2.up * 10000);
                 break;
             case ShootDirectionEnum.RIGHT:
-                controller.Pawn.AimInput(Vector2.right,Vector2.right * float.PositiveInfinity);
+                controller.Pawn.AimInput(Vector2.right,Vector2.right * 10000);
                 break;
             case ShootDirectionEnum.DOWN:
                 controller.Pawn.AimInput(Vector2.down, Vector2.down * 10000);
                 break;
             case ShootDirectionEnum.LEFT:
-                controller.Pawn.AimInput(Vector2.left, Vector2.left * float.PositiveInfinity);
+                controller.Pawn.AimInput(Vector2.left, Vector2.left * 10000);
                 break;
         }
         

@@ -27,8 +27,7 @@ namespace Desynched.AI
             {
                 for (int i = 0; i < controller.numberOfPatrolPoints; i++)
                 {
-                    // Samples within 4 units of the world origin, not of the enemy.
-                    Vector3 randomDir = UnityEngine.Random.insideUnitCircle * 4f;
+                    Vector3 randomDir = controller.Pawn.transform.position + (Vector3)(UnityEngine.Random.insideUnitCircle * 4f);
 
                     Debug.Log("randomDIR: " + randomDir);
 

@@ -33,8 +33,8 @@ namespace Desynched.DialogueSystem
         }
 
         /// <summary>
-        /// Shows the dialogue locally, then on the other clients through the RPC. The host owns
-        /// this object, so it is skipped by the RPC.
+        /// Shows the dialogue locally, then on the other clients through the RPC, which the host
+        /// skips.
         /// </summary>
         public void CallDialogueOnPlayer1(int index)
         {
@@ -85,6 +85,7 @@ namespace Desynched.DialogueSystem
         [ClientRpc(includeOwner = false)]
         private void RPC_CallDialogue(int index, bool isPlayer1)
         {
+            if (isServer) return;
             LocalCallDialogue(index, isPlayer1);
         }
 

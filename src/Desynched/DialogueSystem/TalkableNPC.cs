@@ -115,6 +115,7 @@ namespace Desynched.DialogueSystem
         [ClientRpc(includeOwner = false)]
         private void RPC_Interact(DialogueData specificDialogueData)
         {
+            if (isServer) return;
             // Called on clients without using the result. Under Mirror's [Server] attribute, this
             // only logs a warning there.
             RPC_GetSpecificPlayerDialogueData();

@@ -176,7 +176,7 @@ namespace Desynched.Health {
 					}
 
 					var triggeredDeath =
-						presentObject.ApplyStatusEffect(statusEffect, tick, false);
+						!presentObject.ApplyStatusEffect(statusEffect, tick, false);
 					// The desync copy only takes hits that happen exactly on the desync tick.
 					if (tick == TimeManager.desyncTick) {
 						desyncObject.ApplyStatusEffect(statusEffect, tick, false);
@@ -238,8 +238,8 @@ namespace Desynched.Health {
 		}
 
 		/// <summary>
-		/// Returns true while health stays above zero, even though the caller names the result
-		/// triggeredDeath. Replays ignore invulnerability and do not grant new invulnerability.
+		/// Returns true while health stays above zero. Replays ignore invulnerability and do not
+		/// grant new invulnerability.
 		/// </summary>
 		protected bool ApplyStatusEffect(StatusEffect statusEffect, int tick, bool isReplay) {
 			//Apply
@@ -411,6 +411,14 @@ namespace Desynched.Health {
 
 		public virtual void Tick() {
 			if (StatusEffects.Count <= 0) return;
+			// Each ongoing effect's tick lands like a replayed hit (no invulnerability either way);
+			// finished effects are dropped.
+			var previous = currentHealth;
+			foreach (var statusEffect in StatusEffects.ToArray()) {
+				ApplyStatusEffect(statusEffect.Tick(), OwnerTimeObject.CurrentTick, true);
+				if (statusEffect.GetRemainingTicks() <= 0) StatusEffects.Remove(statusEffect);
+			}
+			EvaluateCurrentHP(previous, OwnerTimeObject.CurrentTick);
 		}
 
 		protected virtual void OnDeath(bool died, int tickDiedAt) {

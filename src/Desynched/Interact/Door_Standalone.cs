@@ -26,8 +26,8 @@ namespace Desynched.Interact
         
         public void OnInteract(bool pressed, Pawn interactingPawn)
         {
-            // Refused interactions do not consume the single use.
-            if (!CanInteract(interactingPawn) || (CanOnlyInteractOnce && _interacted))
+            // Only presses count, not releases. Refused interactions do not consume the single use.
+            if (!pressed || !CanInteract(interactingPawn) || (CanOnlyInteractOnce && _interacted))
             {
                 return;
             }

@@ -117,7 +117,7 @@ namespace Desynched.Interact {
 
 			interactingPawn.EquipWeapon(gunItself.GetComponent<Weapon_Base>());
 
-			// Plays on the server or host. The RPC skips the owner client.
+			// Plays on the server or host; the RPC plays it on the other clients.
 			AudioManager.PlaySoundAtPosition(transform.position, "weaponequip");
 			RPC_PlayEquipSound();
 
@@ -127,6 +127,7 @@ namespace Desynched.Interact {
 
 		[ClientRpc(includeOwner = false)]
 		private void RPC_PlayEquipSound() {
+			if (isServer) return;
 			AudioManager.PlaySoundAtPosition(transform.position, "weaponequip");
 		}
 

@@ -118,6 +118,7 @@ namespace Desynched.Menu
             if(NetworkServer.active) 
                 return;
             
+            Retry.interactable = true;
             SetActive(message.GameOver);
         }
 

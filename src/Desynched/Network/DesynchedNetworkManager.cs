@@ -409,7 +409,7 @@ namespace Desynched.Network
         }
 
         // Called on the server when it stops
-        public override void OnStopServer() { }
+        public override void OnStopServer() => _hasSpawnedPersistentObjects = false;
 
         // Called on the client when it stops
         public override void OnStopClient() { }

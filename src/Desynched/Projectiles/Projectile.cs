@@ -130,8 +130,8 @@ namespace Desynched.Projectiles
         }
 
         /// <summary>
-        /// Friendly counts as a collision, so shots stop on friendly units, while neutral and
-        /// allied units let them pass. A reaction value outside these four throws.
+        /// Friendly and untagged objects (walls) count as a collision, so shots stop on them,
+        /// while neutral and allied units let them pass. Any other reaction value throws.
         /// </summary>
         public virtual bool CausesCollision(GameObject other)
         {
@@ -140,6 +140,7 @@ namespace Desynched.Projectiles
                 case UnitReaction.Neutral:
                 case UnitReaction.Allied:
                     return false;
+                case UnitReaction.None:
                 case UnitReaction.Friendly:
                 case UnitReaction.Hostile:
                     return true;
@@ -252,12 +253,13 @@ namespace Desynched.Projectiles
         }
 
         /// <summary>
-        /// The server has already played the effect locally, and clients get it through this RPC.
-        /// The owner is left out.
+        /// The server has already played the effect locally, and the other clients get it through
+        /// this RPC.
         /// </summary>
         [ClientRpc(includeOwner = false)]
         private void RPC_PlayCollisionEffect(TimeMode timeMode, bool hostile)
         {
+            if (isServer) return;
             LocalPlayCollisionEffect(timeMode, hostile);
         }
         

@@ -32,10 +32,12 @@ namespace Desynched.Time
 
     /// <summary>
     /// Which objects a time action's callback acts on. The default, Both, is the plain case.
+    /// Destructible (a time jump rewinding what was done to the jumping pawn) acts on the present
+    /// object, so the pawn gets back what it took after the jump tick.
     /// </summary>
     public enum TimeActionTarget
     {
-        Both = 0, Present, Past, PresentObject, Destructible,
+        Both = 0, Present, Past, PresentObject, Destructible = PresentObject,
     }
 
     public enum TimeScaleMode

@@ -736,7 +736,9 @@ namespace Desynched.Time
                 // target exponentially rather than overshooting. It starts from 0 after a jump.
                 float intensity = timeScaleTarget - timeScale;
                 float diff2 = UnityEngine.Time.deltaTime * I.DesyncSpeed * resyncSpeed * intensity;
-                timeScale = Mathf.Clamp(timeScale + diff2, 0f, 3f);
+                // At most diff + 1 ticks in the next step, so the timeline lands on the reference
+                // tick instead of stepping past it.
+                timeScale = Mathf.Clamp(timeScale + diff2, 0f, Mathf.Min(3f, diff + 1));
             }
         }
 

@@ -424,9 +424,10 @@ namespace Desynched.Units
             // dropped here.
             if(force.Duration_Total == 0f) { return; }
 
-            // Only the side with authority simulates the pawn and keeps the force list. The server
-            // forwards the force to the owning client instead of applying it itself.
-            if(hasAuthority)
+            // Only the side with authority simulates the pawn and keeps the force list (the server
+            // for pawns no client owns). The server forwards the force to the owning client instead
+            // of applying it itself.
+            if(hasAuthority || isServer && connectionToClient == null)
             {
                 Forces.Add(force);
                 return;

@@ -260,6 +260,7 @@ namespace Desynched.Weapons
         private void RPC_ShotVisuals()
         {
             //Only affects other living clients than the player (the instigator), since the shot visuals will automatically fire on the server for any client.
+            if (isServer && connectionToClient == null) return; // a server-owned gun (AI) shot on the host itself
 
             ShotFX();
         }

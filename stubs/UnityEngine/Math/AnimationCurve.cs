@@ -29,7 +29,7 @@ namespace UnityEngine
     [Serializable]
     public sealed class AnimationCurve : IEquatable<AnimationCurve>
     {
-        readonly List<Keyframe> m_Keys = new List<Keyframe>();
+        [SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
 
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
