@@ -101,6 +101,10 @@ public class PlayerTests
         Equip(pawn, "Shotgun");
         Play.Run("frames 2", "button 0 down", "frames 2", "button 0 up");
         Assert.Equal(6 + 5, Shots()); // five pellets a shot
+
+        Equip(pawn, "MachineGun");
+        Play.Run("frames 2", "button 0 down", "frames 30", "button 0 up");
+        Assert.InRange(Shots() - 11, 5, 7); // automatic: one shot each 0.08 s while held
         Assert.Empty(StandIn.Errors);
     }
 

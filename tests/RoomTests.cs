@@ -20,7 +20,7 @@ public class RoomTests
     {
         foreach (var enemy in Enemies())
             StatusEffect.TryDealDamage(new StatusEffect { Damage = 100 }, Player1, enemy.Pawn.GetComponent<EntityHealth>());
-        Play.Frames(2);
+        Play.Frames(5);
     }
 
     static SceneData Saved() => SaveManager.Load(out var data) ? data.CurrentSceneData : default;

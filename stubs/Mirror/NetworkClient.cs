@@ -19,6 +19,13 @@ namespace Mirror
         internal static NetworkIdentity localPlayer;
         internal static readonly Dictionary<ushort, MessageHandler> handlers = new();
         internal static Action<NetworkConnection> OnConnectedEvent, OnDisconnectedEvent;
+        /// <summary>What the host's server sent its own client (spawns), handled in the client's update.</summary>
+        internal static readonly Queue<Action> hostMessages = new();
+
+        internal static void Update()
+        {
+            while (hostMessages.Count > 0) hostMessages.Dequeue()();
+        }
 
         /// <summary>Starts connecting to a server through the transport; the result arrives as a connect or disconnect.</summary>
         internal static void Connect(Action<Transport> connect)
@@ -114,6 +121,7 @@ namespace Mirror
             connection = null;
             localPlayer = null;
             isHostClient = false;
+            hostMessages.Clear();
             OnConnectedEvent = OnDisconnectedEvent = null;
         }
 
@@ -124,6 +132,7 @@ namespace Mirror
             connection = null;
             localPlayer = null;
             OnConnectedEvent = OnDisconnectedEvent = null;
+            hostMessages.Clear();
             handlers.Clear();
         }
     }

@@ -77,7 +77,11 @@ namespace Mirror
 
         public virtual void Start() { }
 
-        public virtual void LateUpdate() => UpdateScene();
+        public virtual void LateUpdate()
+        {
+            NetworkClient.Update();
+            UpdateScene();
+        }
 
         void UpdateScene()
         {

@@ -174,19 +174,26 @@ namespace Mirror
             NetworkIdentity.spawned[identity.netId] = identity;
             identity.isServer = true;
             bool host = NetworkClient.isHostClient;
-            identity.isClient = host;
             identity.hasAuthority = host && owner != null && owner.isLocal;
             identity.isLocalPlayer = host && ReferenceEquals(NetworkClient.localPlayer, identity);
 
             var behaviours = identity.CollectBehaviours();
             foreach (var behaviour in behaviours) Call(behaviour, b => b.OnStartServer());
-            if (host)
+            if (!host)
             {
+                foreach (var behaviour in behaviours) behaviour.networkSpawned = true;
+                return;
+            }
+            // The host's own client gets the spawn as a message, handled in its next update.
+            NetworkClient.hostMessages.Enqueue(() =>
+            {
+                if (identity == null) return;
+                identity.isClient = true;
                 foreach (var behaviour in behaviours) Call(behaviour, b => b.OnStartClient());
                 if (identity.isLocalPlayer)
                     foreach (var behaviour in behaviours) Call(behaviour, b => b.OnStartLocalPlayer());
-            }
-            foreach (var behaviour in behaviours) behaviour.networkSpawned = true;
+                foreach (var behaviour in behaviours) behaviour.networkSpawned = true;
+            });
         }
 
         static void Call(NetworkBehaviour behaviour, Action<NetworkBehaviour> callback)
