@@ -1,6 +1,4 @@
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using Desynched.Audio;
 using Desynched.Cam;
 using Desynched.Particles;
@@ -12,15 +10,9 @@ using Xunit;
 
 public class EffectTests
 {
-    /// <summary>Continues a save in which Player 1 holds a revolver. The camera's statics are cleared
-    /// first: an earlier test's destroyed camera leaves its shakes, kick and running fades there (a
-    /// fade's stale handle would keep a new one from starting), which a fresh program never has.</summary>
+    /// <summary>Continues a save in which Player 1 holds a revolver.</summary>
     static void ContinueWithRevolver()
     {
-        const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
-        foreach (var fade in new[] { "_coroutineTransition", "_coroutineSync" }) typeof(ScreenRender).GetField(fade, statics).SetValue(null, null);
-        ((IList)typeof(MainCamera).GetField("_noises", statics).GetValue(null)).Clear();
-        typeof(MainCamera).GetField("RecoilOffset", statics).SetValue(null, Vector2.zero);
         Play.Start();
         var save = new GameData { CurrentSceneData = new SceneData { SceneName = "Chapter_1_JAIL" } };
         save.PlayerData_Player1.EquippedWeapon = "Revolver";
