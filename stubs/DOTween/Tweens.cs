@@ -26,7 +26,7 @@ namespace DG.Tweening
             if (_runner == null)
             {
                 _playing.Clear();   // the engine was reset: tweens of the old world are gone
-                var go = new GameObject("[DOTween]") { hideFlags = HideFlags.HideAndDontSave };
+                var go = new GameObject("[DOTween]");
                 Object.DontDestroyOnLoad(go);
                 _runner = go.AddComponent<Runner>();
             }

@@ -93,12 +93,6 @@ namespace Mirror
             return true;
         }
 
-        public static void Send<T>(T message) where T : struct, NetworkMessage
-        {
-            if (connection == null || !isConnected) { Debug.LogError("NetworkClient Send when not connected to a server"); return; }
-            connection.Send(message);
-        }
-
         public static void RegisterHandler<T>(Action<T> handler, bool requireAuthentication = true) where T : struct, NetworkMessage
             => handlers[MessagePacking.GetId<T>()] = MessageHandler.Create<T>((_, message) => handler(message));
 

@@ -18,8 +18,6 @@ namespace Mirror
             this.isLocal = isLocal;
         }
 
-        public abstract string address { get; }
-
         public void Send<T>(T message) where T : struct, NetworkMessage
         {
             if (isLocal) DeliverLocal(message);
@@ -46,8 +44,6 @@ namespace Mirror
 
         internal NetworkConnectionToClient(int connectionId, bool isLocal) : base(connectionId, isLocal) { }
 
-        public override string address => isLocal ? "localhost" : Transport.activeTransport.ServerGetClientAddress(connectionId);
-
         internal override void DeliverLocal(object message)
         {
             if (NetworkClient.connection != null) Invoke(NetworkClient.handlers, NetworkClient.connection, message);
@@ -65,8 +61,6 @@ namespace Mirror
     public class NetworkConnectionToServer : NetworkConnection
     {
         internal NetworkConnectionToServer(bool isLocal) : base(0, isLocal) { }
-
-        public override string address => isLocal ? "localhost" : NetworkManager.singleton != null ? NetworkManager.singleton.networkAddress : "";
 
         internal override void DeliverLocal(object message)
         {

@@ -147,15 +147,6 @@ namespace Mirror
             NetworkClient.ConnectLocalServer();
         }
 
-        public void StartServer()
-        {
-            if (AlreadyStarted()) return;
-            _mode = Mode.ServerOnly;
-            ListenServer();
-            OnStartServer();
-            NetworkServer.SpawnObjects();
-        }
-
         public void StartClient()
         {
             if (string.IsNullOrEmpty(networkAddress)) { Debug.LogError("Must set the Network Address field in the manager"); return; }

@@ -33,9 +33,7 @@ namespace Mirror
         public abstract void ServerStart();
         public abstract void ServerSend(int connectionId, ArraySegment<byte> segment);
         public abstract void ServerDisconnect(int connectionId);
-        public abstract string ServerGetClientAddress(int connectionId);
         public abstract void ServerStop();
-        public abstract void Shutdown();
     }
 
     public class TcpTransport : Transport
@@ -197,12 +195,6 @@ namespace Mirror
 
         public override void ServerDisconnect(int connectionId) => Peer(connectionId)?.Close();
 
-        public override string ServerGetClientAddress(int connectionId)
-        {
-            try { return (Peer(connectionId)?.Client.RemoteEndPoint as IPEndPoint)?.Address.ToString() ?? ""; }
-            catch (ObjectDisposedException) { return ""; }
-        }
-
         public override void ServerStop()
         {
             _serverSession = null;
@@ -215,7 +207,7 @@ namespace Mirror
 
         #endregion
 
-        public override void Shutdown()
+        public void Shutdown()
         {
             ClientDisconnect();
             ServerStop();

@@ -2,7 +2,7 @@
 // every path is straight and complete, and the agent moves nothing itself.
 namespace UnityEngine.AI
 {
-    public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+    public enum NavMeshPathStatus { PathComplete = 0, PathInvalid = 2 }
 
     public sealed class NavMeshPath
     {

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: Component, Behaviour and MonoBehaviour (coroutines, messages).
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -20,15 +19,12 @@ namespace UnityEngine
         internal virtual void OnAttached() { }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => _gameObject.GetComponentInParent<T>(includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => _gameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -46,19 +42,9 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool _awoken, _started, _enabledCalled;
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
 
-        public void Invoke(string methodName, float time) => Coroutines.Start(this, InvokeLater(methodName, time, -1f));
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Coroutines.Start(this, InvokeLater(methodName, time, repeatRate));
         public void CancelInvoke() => Coroutines.StopAll(this, invokesOnly: true);
         IEnumerator InvokeLater(string methodName, float time, float repeat)

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new();
-        internal IEnumerator root;
         internal object waitingFor;
         internal float resumeAt;
         internal int lastStepFrame = -1;
@@ -36,21 +35,8 @@ namespace UnityEngine
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly float _until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; _until = Time.realtimeSinceStartup + time; }
+        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < _until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => !_predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
     }
 
     internal static class Coroutines
@@ -66,7 +52,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = owner, root = routine, isInvoke = routine.GetType().Name.Contains("InvokeLater") };
+            var co = new Coroutine { owner = owner, isInvoke = routine.GetType().Name.Contains("InvokeLater") };
             co.stack.Push(routine);
             _running.Add(co);
             Step(co);
@@ -74,10 +60,6 @@ namespace UnityEngine
         }
 
         internal static void Stop(MonoBehaviour owner, Coroutine co) { if (co != null && co.owner == owner) Finish(co); }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var co in _running.ToArray()) if (co.owner == owner && co.root == routine) Finish(co);
-        }
         internal static void StopAll(MonoBehaviour owner, bool invokesOnly = false)
         {
             foreach (var co in _running.ToArray()) if (co.owner == owner && (!invokesOnly || co.isInvoke)) Finish(co);

@@ -13,12 +13,7 @@ namespace UnityEngine
         [NonSerialized] internal bool _asset;
         bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool rect, bool register = true)
         {
             this.name = name;
@@ -89,11 +84,8 @@ namespace UnityEngine
             foreach (var c in _components) if (!c._destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type) => _components.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) => _components.Where(c => !c._destroyed && type.IsInstanceOfType(c)).ToArray();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -117,11 +109,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void SendMessage(string methodName, object value = null) => Engine.SendMessage(this, methodName, value);
-
         public static GameObject Find(string name) => Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 }

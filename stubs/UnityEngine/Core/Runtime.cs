@@ -15,20 +15,13 @@ namespace UnityEngine
         static bool _inFixed;
 
         public static float time => (float)(_inFixed ? _fixedTime : _time);
-        public static double timeAsDouble => _inFixed ? _fixedTime : _time;
         public static float deltaTime => _inFixed ? fixedDeltaTime : _deltaTime;
-        public static float smoothDeltaTime => deltaTime;
         public static float unscaledTime => (float)_unscaled;
-        public static float unscaledDeltaTime => FrameLength;
         public static float realtimeSinceStartup => (float)_unscaled;
         public static float fixedTime => (float)_fixedTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static bool inFixedTimeStep => _inFixed;
-        public static float timeSinceLevelLoad => time;
 
         internal static void BeginFrame()
         {
@@ -46,24 +39,16 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message ?? "Assertion failed"); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
 
         static void Write(LogType type, object message)
         {
@@ -78,8 +63,6 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { LinuxPlayer = 13 }
-
     public static class Application
     {
         public static string persistentDataPath
@@ -93,21 +76,12 @@ namespace UnityEngine
                 return dir.TrimEnd('/');
             }
         }
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static string version => "1.0";
         public static void Quit() => Engine.quitRequested = true;
-        public static void Quit(int exitCode) => Quit();
     }
 
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             Engine.EnsureInit();
@@ -146,13 +120,8 @@ namespace UnityEngine
     public static class Gizmos
     {
         public static Color color { get; set; }
-        public static Matrix4x4 matrix { get; set; }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
     /// <summary>The keyboard and mouse as the stand-in holds them: keys by KeyCode name.</summary>

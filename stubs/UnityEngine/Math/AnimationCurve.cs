@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WeightedMode { None = 0, In = 1, Out = 2, Both = 3 }
-
     [Serializable]
     public struct Keyframe
     {
@@ -13,16 +11,11 @@ namespace UnityEngine
         public float value;
         public float inTangent;
         public float outTangent;
-        public float inWeight;
-        public float outWeight;
-        public WeightedMode weightedMode;
 
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent) : this(time, value, inTangent, outTangent, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
+        public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-            this.inWeight = inWeight; this.outWeight = outWeight; weightedMode = WeightedMode.None;
         }
     }
 
@@ -32,38 +25,11 @@ namespace UnityEngine
         [SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
 
         public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get => m_Keys.ToArray();
-            set
-            {
-                m_Keys.Clear();
-                if (value != null) m_Keys.AddRange(value);
-                m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
-            }
+            if (keys != null) m_Keys.AddRange(keys);
+            m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
         }
-        public Keyframe this[int index] => m_Keys[index];
-        public int length => m_Keys.Count;
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Count && m_Keys[i].time < key.time) i++;
-            if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1;
-            m_Keys.Insert(i, key);
-            return i;
-        }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            int i = AddKey(key);
-            return i;
-        }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void ClearKeys() => m_Keys.Clear();
 
         public float Evaluate(float time)
         {
@@ -82,13 +48,6 @@ namespace UnityEngine
                  + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * k1.inTangent * dt;
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));

@@ -42,137 +42,9 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero => new Matrix4x4();
         public static Matrix4x4 identity => new Matrix4x4(new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f));
-        public bool isIdentity => this == identity;
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
-        public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-
-        public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            var r = new Matrix4x4();
-            for (int row = 0; row < 4; row++)
-                for (int col = 0; col < 4; col++)
-                    r[row, col] = lhs[row, 0] * rhs[0, col] + lhs[row, 1] * rhs[1, col] + lhs[row, 2] * rhs[2, col] + lhs[row, 3] * rhs[3, col];
-            return r;
-        }
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 v) => new Vector4(
-            lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-            lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-            lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-            lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-            => lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1) && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !(lhs == rhs);
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector4 r = this * new Vector4(p.x, p.y, p.z, 1f);
-            float w = 1f / r.w;
-            return new Vector3(r.x * w, r.y * w, r.z * w);
-        }
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z + m03,
-            m10 * p.x + m11 * p.y + m12 * p.z + m13,
-            m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-            m00 * v.x + m01 * v.y + m02 * v.z,
-            m10 * v.x + m11 * v.y + m12 * v.z,
-            m20 * v.x + m21 * v.y + m22 * v.z);
-
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = v.x; m.m13 = v.y; m.m23 = v.z;
-            return m;
-        }
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            var m = new Matrix4x4();
-            m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; m.m33 = 1f;
-            return m;
-        }
-        public static Matrix4x4 Rotate(Quaternion q)
-        {
-            Vector3 c0 = q * Vector3.right, c1 = q * Vector3.up, c2 = q * Vector3.forward;
-            return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f), new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(0f, 0f, 0f, 1f));
-        }
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) => this = TRS(pos, q, s);
-
-        public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 c0 = ((Vector3)GetColumn(0)).normalized, c1 = ((Vector3)GetColumn(1)).normalized, c2 = ((Vector3)GetColumn(2)).normalized;
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0f) c0 = -c0;
-                return Quaternion.FromBasis(c0, c1, c2);
-            }
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++)
-                        r[i, j] = this[j, i];
-                return r;
-            }
-        }
-        public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
-
-        public float determinant
-        {
-            get
-            {
-                float s0 = m00 * m11 - m10 * m01, s1 = m00 * m12 - m10 * m02, s2 = m00 * m13 - m10 * m03;
-                float s3 = m01 * m12 - m11 * m02, s4 = m01 * m13 - m11 * m03, s5 = m02 * m13 - m12 * m03;
-                float c5 = m22 * m33 - m32 * m23, c4 = m21 * m33 - m31 * m23, c3 = m21 * m32 - m31 * m22;
-                float c2 = m20 * m33 - m30 * m23, c1 = m20 * m32 - m30 * m22, c0 = m20 * m31 - m30 * m21;
-                return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-            }
-        }
-        public static float Determinant(Matrix4x4 m) => m.determinant;
-
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                float s0 = m00 * m11 - m10 * m01, s1 = m00 * m12 - m10 * m02, s2 = m00 * m13 - m10 * m03;
-                float s3 = m01 * m12 - m11 * m02, s4 = m01 * m13 - m11 * m03, s5 = m02 * m13 - m12 * m03;
-                float c5 = m22 * m33 - m32 * m23, c4 = m21 * m33 - m31 * m23, c3 = m21 * m32 - m31 * m22;
-                float c2 = m20 * m33 - m30 * m23, c1 = m20 * m32 - m30 * m22, c0 = m20 * m31 - m30 * m21;
-                float det = s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-                if (det == 0f) return zero;
-                float inv = 1f / det;
-                var r = new Matrix4x4();
-                r.m00 = (m11 * c5 - m12 * c4 + m13 * c3) * inv;
-                r.m01 = (-m01 * c5 + m02 * c4 - m03 * c3) * inv;
-                r.m02 = (m31 * s5 - m32 * s4 + m33 * s3) * inv;
-                r.m03 = (-m21 * s5 + m22 * s4 - m23 * s3) * inv;
-                r.m10 = (-m10 * c5 + m12 * c2 - m13 * c1) * inv;
-                r.m11 = (m00 * c5 - m02 * c2 + m03 * c1) * inv;
-                r.m12 = (-m30 * s5 + m32 * s2 - m33 * s1) * inv;
-                r.m13 = (m20 * s5 - m22 * s2 + m23 * s1) * inv;
-                r.m20 = (m10 * c4 - m11 * c2 + m13 * c0) * inv;
-                r.m21 = (-m00 * c4 + m01 * c2 - m03 * c0) * inv;
-                r.m22 = (m30 * s4 - m31 * s2 + m33 * s0) * inv;
-                r.m23 = (-m20 * s4 + m21 * s2 - m23 * s0) * inv;
-                r.m30 = (-m10 * c3 + m11 * c1 - m12 * c0) * inv;
-                r.m31 = (m00 * c3 - m01 * c1 + m02 * c0) * inv;
-                r.m32 = (-m30 * s3 + m31 * s1 - m32 * s0) * inv;
-                r.m33 = (m20 * s3 - m21 * s1 + m22 * s0) * inv;
-                return r;
-            }
-        }
-        public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
 
         public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
         public bool Equals(Matrix4x4 other)
@@ -180,7 +52,6 @@ namespace UnityEngine
         public override int GetHashCode()
             => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";

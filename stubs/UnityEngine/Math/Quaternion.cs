@@ -7,32 +7,12 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>, IFormattable
     {
-        public const float kEpsilon = 0.000001f;
-
         public float x;
         public float y;
         public float z;
         public float w;
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-        public float this[int index]
-        {
-            get => index switch { 0 => x, 1 => y, 2 => z, 3 => w, _ => throw new IndexOutOfRangeException("Invalid Quaternion index!") };
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
@@ -54,24 +34,13 @@ namespace UnityEngine
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
         }
 
-        static bool IsEqualUsingDot(float dot) => dot > 1f - kEpsilon;
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => IsEqualUsingDot(Dot(lhs, rhs));
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
-
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = MathF.Min(MathF.Abs(Dot(a, b)), 1f);
-            return IsEqualUsingDot(dot) ? 0f : MathF.Acos(dot) * 2f * Mathf.Rad2Deg;
-        }
 
         public static Quaternion Normalize(Quaternion q)
         {
             float mag = MathF.Sqrt(Dot(q, q));
             return mag < Mathf.Epsilon ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
-        public void Normalize() => this = Normalize(this);
-        public Quaternion normalized => Normalize(this);
 
         public static Quaternion Inverse(Quaternion rotation)
         {
@@ -129,16 +98,7 @@ namespace UnityEngine
             float half = angle * Mathf.Deg2Rad * 0.5f, s = MathF.Sin(half);
             return new Quaternion(n.x * s, n.y * s, n.z * s, MathF.Cos(half));
         }
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            angle = 2f * MathF.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float s = MathF.Sqrt(1f - q.w * q.w);
-            axis = s > 0.0001f ? new Vector3(q.x / s, q.y / s, q.z / s) : Vector3.right;
-        }
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
@@ -149,8 +109,6 @@ namespace UnityEngine
             Vector3 u = Vector3.Cross(f, r);
             return FromBasis(r, u, f);
         }
-        public void SetLookRotation(Vector3 view) => this = LookRotation(view);
-        public void SetLookRotation(Vector3 view, Vector3 up) => this = LookRotation(view, up);
 
         // Rotation whose matrix has the given orthonormal columns.
         internal static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2)
@@ -195,7 +153,6 @@ namespace UnityEngine
             Vector3 c = Vector3.Cross(a, b);
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) => this = FromToRotation(fromDirection, toDirection);
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -205,28 +162,11 @@ namespace UnityEngine
                 a.x + (sign * b.x - a.x) * t, a.y + (sign * b.y - a.y) * t,
                 a.z + (sign * b.z - a.z) * t, a.w + (sign * b.w - a.w) * t));
         }
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            a = Normalize(a); b = Normalize(b);
-            float dot = Dot(a, b);
-            if (dot < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); dot = -dot; }
-            if (dot > 0.9995f) return LerpUnclamped(a, b, t);
-            float theta = MathF.Acos(dot), sinTheta = MathF.Sin(theta);
-            float wa = MathF.Sin((1f - t) * theta) / sinTheta, wb = MathF.Sin(t * theta) / sinTheta;
-            return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-        }
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            return angle == 0f ? to : SlerpUnclamped(from, to, MathF.Min(1f, maxDegreesDelta / angle));
-        }
 
         public override bool Equals(object other) => other is Quaternion q && Equals(q);
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";

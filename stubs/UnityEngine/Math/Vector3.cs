@@ -8,7 +8,6 @@ namespace UnityEngine
     public struct Vector3 : IEquatable<Vector3>, IFormattable
     {
         public const float kEpsilon = 0.00001f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
 
         public float x;
         public float y;
@@ -17,33 +16,11 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
-        public float this[int index]
-        {
-            get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 down => new Vector3(0f, -1f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
-        public static Vector3 back => new Vector3(0f, 0f, -1f);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
@@ -54,89 +31,18 @@ namespace UnityEngine
             float mag = value.magnitude;
             return mag > kEpsilon ? value / mag : zero;
         }
-        public static float Magnitude(Vector3 v) => v.magnitude;
-        public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
 
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
             => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 d = target - current;
-            float sq = d.sqrMagnitude;
-            if (sq == 0f || (maxDistanceDelta >= 0f && sq <= maxDistanceDelta * maxDistanceDelta)) return target;
-            return current + d / MathF.Sqrt(sq) * maxDistanceDelta;
-        }
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
         public static Vector3 Cross(Vector3 a, Vector3 b)
             => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sq = Dot(onNormal, onNormal);
-            return sq < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sq);
-        }
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float denom = MathF.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denom < kEpsilonNormalSqrt) return 0f;
-            return MathF.Acos(Mathf.Clamp(Dot(from, to) / denom, -1f, 1f)) * Mathf.Rad2Deg;
-        }
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-            => Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-            => vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
-        public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
-        public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
-            float ma = a.magnitude, mb = b.magnitude;
-            if (ma < kEpsilon || mb < kEpsilon) return LerpUnclamped(a, b, t);
-            Quaternion full = Quaternion.FromToRotation(a, b);
-            full.ToAngleAxis(out float angle, out Vector3 axis);
-            return Quaternion.AngleAxis(angle * t, axis) * (a / ma) * Mathf.LerpUnclamped(ma, mb, t);
-        }
-        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-        {
-            float mc = current.magnitude, mt = target.magnitude;
-            float angle = Angle(current, target) * Mathf.Deg2Rad;
-            float t = angle > 0f ? Mathf.Min(1f, maxRadiansDelta / angle) : 1f;
-            Vector3 dir = SlerpUnclamped(current.normalized, target.normalized, t).normalized;
-            return dir * Mathf.MoveTowards(mc, mt, maxMagnitudeDelta);
-        }
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-            => SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Mathf.DeltaTime());
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-            => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Mathf.DeltaTime());
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Mathf.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime, k = omega * deltaTime;
-            float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
-            Vector3 originalTo = target;
-            Vector3 change = ClampMagnitude(current - target, maxSpeed * smoothTime);
-            target = current - change;
-            Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            Vector3 output = target + (change + temp) * exp;
-            if (Dot(originalTo - current, output - originalTo) > 0f)
-            {
-                output = originalTo;
-                currentVelocity = (output - originalTo) / deltaTime;
-            }
-            return output;
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3 lhs, Vector3 rhs)
         {
@@ -149,7 +55,6 @@ namespace UnityEngine
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
-    public enum CapsuleDirection2D { Vertical = 0, Horizontal = 1 }
+    public enum RigidbodyType2D { Dynamic = 0, Static = 2 }
+    public enum CapsuleDirection2D { Vertical = 0 }
 
     /// <summary>Moves its transform by velocity on each physics step (no gravity, drag or pushing apart).</summary>
     public sealed class Rigidbody2D : Component

@@ -84,8 +84,6 @@ namespace UnityEngine
         internal readonly SceneRecord _local;
         internal PhysicsScene2D(SceneRecord local) { _local = local; }
 
-        /// <summary>One step of this world only: bodies move, then its contacts send their messages.</summary>
-        public bool Simulate(float step) { World2D.Step(_local, step); return true; }
         public int OverlapCircle(Vector2 point, float radius, Collider2D[] results, int layerMask = World2D.DefaultRaycastLayers)
             => World2D.Fill(World2D.OverlapCircle(_local, point, radius, new ContactFilter2D { useTriggers = true, useLayerMask = true, layerMask = layerMask }), results);
     }

@@ -22,12 +22,8 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int hash;
-        internal float time, clipLength;
-        public int shortNameHash => hash;
-        public float normalizedTime => time;
+        internal float clipLength;
         public float length => clipLength;
-        public bool IsName(string name) => Animator.StringToHash(name) == hash;
     }
 
     public sealed class Animator : Behaviour
@@ -36,7 +32,6 @@ namespace UnityEngine
         [SerializeField] float m_Speed = 1f;
         [NonSerialized] readonly Dictionary<int, bool> _bools = new();
         [NonSerialized] int _state;
-        [NonSerialized] float _stateTime;
 
         /// <summary>A stable id per name (CRC-32, as Unity uses).</summary>
         public static int StringToHash(string name)
@@ -61,13 +56,13 @@ namespace UnityEngine
         public void SetTrigger(string name) => SetBool(name, true);
 
         public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
-        public void Play(int stateNameHash, int layer, float normalizedTime) { _state = stateNameHash; _stateTime = normalizedTime; }
+        public void Play(int stateNameHash, int layer, float normalizedTime) { _state = stateNameHash; }
 
         /// <summary>The state last played; its length is that of the controller's clip of the same name (1 s if none).</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             var clip = m_Controller?.animationClips.FirstOrDefault(c => c && StringToHash(c.name) == _state);
-            return new AnimatorStateInfo { hash = _state, time = _stateTime, clipLength = clip ? clip.length : 1f };
+            return new AnimatorStateInfo { clipLength = clip ? clip.length : 1f };
         }
     }
 

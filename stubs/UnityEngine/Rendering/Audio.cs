@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { }
 
     public sealed class AudioClip : Object
     {

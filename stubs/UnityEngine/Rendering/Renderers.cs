@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool forceRenderingOff { get => m_ForceRenderingOff; set => m_ForceRenderingOff = value; }
-        public Material sharedMaterial { get => m_Material; set => m_Material = value; }
 
         /// <summary>As in Unity: the first read gives this renderer its own copy of the material.</summary>
         public Material material

@@ -6,16 +6,12 @@ using UnityEngine.Tilemaps;
 
 namespace UnityEngine
 {
-    public sealed class Grid : Behaviour
-    {
-        [SerializeField] Vector3 m_CellSize = new Vector3(1f, 1f, 0f);
-        public Vector3 cellSize { get => m_CellSize; set => m_CellSize = value; }
-    }
+    public sealed class Grid : Behaviour { }
 }
 
 namespace UnityEngine.Tilemaps
 {
-    [Flags] public enum TileFlags { None = 0, LockColor = 1, LockTransform = 2 }
+    [Flags] public enum TileFlags { LockColor = 1, LockTransform = 2 }
 
     public struct TileData
     {
@@ -42,19 +38,13 @@ namespace UnityEngine.Tilemaps
 
     public class Tile : TileBase
     {
-        public enum ColliderType { None, Sprite, Grid }
+        public enum ColliderType { None, Sprite }
 
-        [SerializeField] Sprite m_Sprite;
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] ColliderType m_ColliderType = ColliderType.Sprite;
 
-        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public Color color { get => m_Color; set => m_Color = value; }
-        public ColliderType colliderType { get => m_ColliderType; set => m_ColliderType = value; }
-
         public override void GetTileData(Vector3Int position, ITilemap tilemap, ref TileData tileData)
         {
-            tileData.sprite = m_Sprite;
             tileData.color = m_Color;
             tileData.colliderType = m_ColliderType;
         }
@@ -67,7 +57,6 @@ namespace UnityEngine.Tilemaps
     public class ITilemap
     {
         readonly Tilemap _tilemap;
-        public ITilemap() { }
         public ITilemap(Tilemap tilemap) { _tilemap = tilemap; }
         public virtual TileBase GetTile(Vector3Int position) => _tilemap?.GetTile(position);
         public virtual void RefreshTile(Vector3Int position) => _tilemap?.RefreshTile(position);

@@ -29,11 +29,7 @@ namespace UnityEngine.InputSystem
 
     public sealed class InputAction
     {
-        public struct CallbackContext
-        {
-            public InputAction action { get; internal set; }
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
-        }
+        public struct CallbackContext { }
 
         /// <summary>Adds the parts of a composite binding ("Up", "Down", "Left", "Right" for 2DVector).</summary>
         public struct CompositeSyntax
@@ -144,7 +140,7 @@ namespace UnityEngine.InputSystem
 
         void Raise(Action<CallbackContext> callback)
         {
-            try { callback?.Invoke(new CallbackContext { action = this }); }
+            try { callback?.Invoke(new CallbackContext()); }
             catch (Exception e) { Debug.LogException(e); }
         }
 
@@ -178,12 +174,6 @@ namespace UnityEngine.InputSystem
         {
             var a = new InputAction(name, type, binding);
             _actions.Add(a);
-            return a;
-        }
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
-        {
-            var a = _actions.FirstOrDefault(x => string.Equals(x.name, actionNameOrId, StringComparison.OrdinalIgnoreCase));
-            if (a == null && throwIfNotFound) throw new ArgumentException($"No action '{actionNameOrId}' in map '{name}'");
             return a;
         }
         public void Enable() { foreach (var a in _actions) a.Enable(); }

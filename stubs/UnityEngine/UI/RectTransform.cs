@@ -15,7 +15,6 @@ namespace UnityEngine
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
         public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
 
         /// <summary>The rectangle in world space (axis-aligned, rotation ignored).</summary>

@@ -1,32 +1,20 @@
 // Stand-in for TextMeshPro: text components that keep their text, colour and visible-character
-// count (rich-text tags do not count as characters), and the input field (typing sets text,
-// which raises onValueChanged).
+// count, and the input field (typing sets text, which raises onValueChanged).
 using System;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_TextInfo
-    {
-        public int characterCount;
-    }
-
     public abstract class TMP_Text : Graphic
     {
-        static readonly Regex Tags = new Regex("<[^>]*>");
-
         [SerializeField] protected string m_text = "";
         [SerializeField] protected int m_maxVisibleCharacters = 99999;
 
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public void SetText(string sourceText) => text = sourceText;
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
-        /// <summary>Layout of the current text: its characters, rich-text tags left out.</summary>
-        public TMP_TextInfo textInfo => new TMP_TextInfo { characterCount = Tags.Replace(m_text, "").Length };
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

@@ -113,7 +113,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public float value
         {
             get => m_Value;
