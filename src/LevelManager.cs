@@ -54,9 +54,11 @@ public class LevelManager : MonoBehaviour
 
         _sceneData = GameStateManager.GetSavedScene();
 
-        // The active scene name is written back so a later save records the scene being played.
+        // The active scene name is written back and saved at once, so a retry finds the game
+        // being played even before its first cleared room.
         _sceneData.SceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
         GameStateManager.SetSceneData(_sceneData);
+        GameStateManager.SaveGameState();
 
         Debug.Log($"Current Scene: {_sceneData.SceneName} | mask: {_sceneData.CompletedRoomsMask} bits: {Convert.ToString((long)_sceneData.CompletedRoomsMask, 2)}");
 

@@ -13,11 +13,7 @@ public class EffectTests
     /// <summary>Continues a save in which Player 1 holds a revolver.</summary>
     static void ContinueWithRevolver()
     {
-        Play.Start();
-        var save = new GameData { CurrentSceneData = new SceneData { SceneName = "Chapter_1_JAIL" } };
-        save.PlayerData_Player1.EquippedWeapon = "Revolver";
-        SaveManager.Save(save);
-        Play.Start(keepSave: true);
+        Play.StartWithSave("Revolver");
         Play.Run("click Play", "click Host", "click Continue", "frames 200");
     }
 

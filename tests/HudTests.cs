@@ -70,6 +70,22 @@ public class HudTests
     }
 
     [Fact]
+    public void RetryOfANewGameNotYetSavedReloadsThatGameNotAnOlderSave()
+    {
+        Play.StartWithSave("Shotgun"); // an older game's save
+        Play.Run("click Play", "click Host", "click New", "frames 200");
+        Hit(100);
+        Play.Frames(210);
+
+        Play.Run("click Retry", "frames 200");
+        var pawn = PlayerController.LocalPlayerContr.Pawn;
+        Assert.True(pawn.IsAlive);
+        Assert.Equal(new Vector2(-2, 0), (Vector2)pawn.transform.position);
+        Assert.Null(pawn.EquippedWeapon);
+        Assert.Empty(StandIn.Errors);
+    }
+
+    [Fact]
     public void HudShowsHealthTimePowerAndTimeMode()
     {
         Play.HostNewGame();

@@ -29,12 +29,7 @@ public class MenuTests
     [Fact]
     public void ContinueLoadsTheSavedSceneAndWeapon()
     {
-        Play.Start();
-        var save = new GameData { CurrentSceneData = new SceneData { SceneName = "Chapter_1_JAIL" } };
-        save.PlayerData_Player1.EquippedWeapon = "Shotgun";
-        Assert.True(SaveManager.Save(save));
-
-        Play.Start(keepSave: true);
+        Play.StartWithSave("Shotgun");
         Play.Run("click Play", "click Host", "click Continue", "frames 200");
 
         Assert.True(PlayerController.LocalPlayerExists);

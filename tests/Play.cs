@@ -27,6 +27,16 @@ static class Play
         Frames(5);
     }
 
+    /// <summary>Starts the game with a save of Chapter_1_JAIL in its folder, Player 1 holding that weapon.</summary>
+    public static void StartWithSave(string weapon, ulong completedRooms = 0, int lastClearedRoom = 0)
+    {
+        Start();
+        var save = new GameData { CurrentSceneData = new SceneData { SceneName = "Chapter_1_JAIL", CompletedRoomsMask = completedRooms, lastClearedRoom = lastClearedRoom } };
+        save.PlayerData_Player1.EquippedWeapon = weapon;
+        Xunit.Assert.True(SaveManager.Save(save));
+        Start(keepSave: true);
+    }
+
     public static void Run(params string[] commands)
     {
         foreach (var command in commands) Program.Command(command);

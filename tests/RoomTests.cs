@@ -39,7 +39,7 @@ public class RoomTests
 
         KillAll();
         Assert.Equal(2, Enemies().Count(e => e.Pawn.IsAlive));
-        Assert.False(SaveManager.SaveExists);
+        Assert.Equal(0UL, Saved().CompletedRoomsMask); // saved at the level's start only
 
         KillAll();
         Assert.False(LevelManager.InActiveLockedRoom);
@@ -55,9 +55,7 @@ public class RoomTests
     [Fact]
     public void ConditionalRoomFinishesWhenItsLeverIsPulled()
     {
-        Play.Start();
-        Assert.True(SaveManager.Save(new GameData { CurrentSceneData = new SceneData { SceneName = "Chapter_1_JAIL", CompletedRoomsMask = 0b10, lastClearedRoom = 1 } }));
-        Play.Start(keepSave: true);
+        Play.StartWithSave("", 0b10, 1);
         Play.Run("click Play", "click Host", "click Continue", "frames 200");
 
         // The saved cleared combat room: open, and Player 1 starts at its spawn point.
