@@ -41,12 +41,17 @@ public class EffectTests
 
         // The shot south kicks the view north (its shake has expired by then), hits the wall with a
         // present explosion, and the kick fades.
+        int plays = Plays();
         Play.Run("button 0 down", "frames 12", "button 0 up");
         Assert.InRange(screen.anchoredPosition.y, 16.5f, 18f);
         Assert.True(Heard("shots_revolver"));
+        Assert.Equal(plays + 1, Plays());   // the host's own shot is heard once
         Play.Run("frames 90");
         Assert.Equal(new Vector2(0, 16), screen.anchoredPosition, Near);
         Assert.Equal(new[] { true, false }, new[] { Emitted(Explosion, 0) > 0, Emitted(Explosion, 1) > 0 });
+
+        Play.Run("button 1 down", "frames 1", "button 1 up", "frames 2");   // one swing, one of each effect
+        Assert.Equal(new[] { 1, 1 }, new[] { Emitted("FX_Hit_Star", 0), Emitted("FX_Dust_Ring", 0) });
         Assert.Empty(StandIn.Errors);
     }
 

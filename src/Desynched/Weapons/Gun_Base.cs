@@ -259,8 +259,8 @@ namespace Desynched.Weapons
         [ClientRpc(includeOwner = false)]
         private void RPC_ShotVisuals()
         {
-            //Only affects other living clients than the player (the instigator), since the shot visuals will automatically fire on the server for any client.
-            if (isServer && connectionToClient == null) return; // a server-owned gun (AI) shot on the host itself
+            //Only for clients other than the shooter's, which played them in LocalOnShoot: on the host, its own and the AI's guns.
+            if (isServer && (hasAuthority || connectionToClient == null)) return;
 
             ShotFX();
         }

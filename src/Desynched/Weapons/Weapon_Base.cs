@@ -161,6 +161,7 @@ namespace Desynched.Weapons
         [ClientRpc(includeOwner = false)]
         private void ClientOnMelee(Vector2 pos, float rot)
         {
+            if (isServer && (hasAuthority || connectionToClient == null)) return; // the host played its own and the AI's in LocalOnMelee
             MeleeVisuals(pos, rot);
         }
         
