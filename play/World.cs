@@ -87,7 +87,7 @@ public static partial class Game
         SceneLever("Lever_V", -7.5f, 12, vaultCondition.IncreaseValueByOne, vaultCondition.DecreaseValueByOne);
 
         // The lever timer counts down while its lever is on, its text above it; a timed lever.
-        var timer = Go("LeverTimer", null, 9, 11).Add<Puzzle_LeverTimer>("TimeToReach", 5);
+        var timer = Go("LeverTimer", null, 9, 11).Add<Puzzle_LeverTimer>("TimeToReach", 5, "time", 5f);
         timer.OnConditionReached.AddListener(() => PlayerLines.CallDialogueOnPlayer1(1));
         var canvas = Canvas("TimerCanvas", timer.transform, RenderMode.WorldSpace, raycaster: false);
         canvas.Add<Puzzle_LeverTimer_TextDisplay>("levelTimer", timer, "text", Text("TimerText", canvas.transform, "5.0"));

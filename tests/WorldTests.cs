@@ -98,15 +98,15 @@ public class WorldTests
         Play.HostNewGame();
         Walk("W", 90);
         Walk("D", 132);
-        var timer = Play.Find("LeverTimer").GetComponent<Puzzle_LeverTimer>();
         var text = Play.Find("TimerText").GetComponent<TMP_Text>();
+        Assert.Equal("5.0", text.text);   // the full time, before the lever is pulled
         PressE();
         Play.Frames(45);
         Assert.Equal("4.0", text.text);
 
         PressE();
         Play.Frames(360);
-        Assert.Equal(5f, timer.time);
+        Assert.Equal("5.0", text.text);
 
         PressE();
         Play.Frames(310);
