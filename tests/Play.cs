@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using Desynched.Health;
+using Desynched.Player;
+using Desynched.Units;
+using Mirror;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -48,6 +52,22 @@ static class Play
     {
         Start();
         Run("click Play", "click Host", "click New", "frames 200");
+    }
+
+    /// <summary>Hosts a new game; Player 1 walks east onto the level's Revolver, takes it (E) and aims east.</summary>
+    public static Pawn HostWithRevolver()
+    {
+        HostNewGame();
+        Run("key D down", "frames 24", "key D up", "key E down", "frames 2", "key E up", "mouse 1900 540", "frames 5");
+        return PlayerController.LocalPlayerContr.Pawn;
+    }
+
+    /// <summary>A plain enemy to shoot at: the Enemy_Grunt pawn without its AI.</summary>
+    public static EnemyHealth Enemy(float x, float y)
+    {
+        var pawn = EnemyPawn.Create(null, new Vector2(x, y), out _, "Enemy_Grunt");
+        NetworkServer.Spawn(pawn.gameObject);
+        return pawn.GetComponent<EnemyHealth>();
     }
 
     public static GameObject Find(string name) => GameObject.Find(name);

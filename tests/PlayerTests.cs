@@ -12,32 +12,16 @@ using Xunit;
 /// <summary>Player 1 moves, aims, shoots, melees, reloads, takes damage, dies and comes back.</summary>
 public class PlayerTests
 {
-    /// <summary>Hosts a new game; Player 1 walks east onto the level's Revolver and takes it (E).</summary>
-    static Pawn HostWithRevolver()
-    {
-        Play.HostNewGame();
-        Play.Run("key D down", "frames 24", "key D up", "key E down", "frames 2", "key E up", "mouse 1900 540", "frames 5");
-        return PlayerController.LocalPlayerContr.Pawn;
-    }
-
-    /// <summary>A plain enemy to shoot at: the Enemy_Grunt pawn without its AI.</summary>
-    static EnemyHealth Enemy(float x, float y)
-    {
-        var pawn = EnemyPawn.Create(null, new Vector2(x, y), out _, "Enemy_Grunt");
-        NetworkServer.Spawn(pawn.gameObject);
-        return pawn.GetComponent<EnemyHealth>();
-    }
-
     static int Shots() => Object.FindObjectsOfType<DebugProjectile>().Count(p => p.GetIsPresentObject());
 
     [Fact]
     public void WalkingShootingAndMeleeDamageAnEnemy()
     {
-        var pawn = HostWithRevolver();
+        var pawn = Play.HostWithRevolver();
         Assert.Equal(0, pawn.transform.position.x, 1);
         Assert.Equal("Revolver", pawn.EquippedWeapon.PrefabName);
 
-        var enemy = Enemy(2, 0);
+        var enemy = Play.Enemy(2, 0);
         var bar = Build.Slider("HealthBar", enemy.transform);
         Build.Set(enemy, "HealthBarSlider", bar);
         Play.Run("button 0 down", "frames 2", "button 0 up", "frames 15");
@@ -54,7 +38,7 @@ public class PlayerTests
     [Fact]
     public void ReloadFadesTheReloadBarInAndFillsIt()
     {
-        var pawn = HostWithRevolver();
+        var pawn = Play.HostWithRevolver();
         var gun = (Gun_Base)pawn.EquippedWeapon;
         var bar = pawn.GetComponentInChildren<ReloadBar>();
         var group = bar.GetComponent<CanvasGroup>();
@@ -85,7 +69,7 @@ public class PlayerTests
     [Fact]
     public void EachGunFiresByItsRulesAndShotsStopAtWalls()
     {
-        var pawn = HostWithRevolver();
+        var pawn = Play.HostWithRevolver();
         var revolver = (Gun_Base)pawn.EquippedWeapon;
         var wall = Build.Go("Wall", null, 4, 0).Add<BoxCollider2D>();
         wall.size = new Vector2(1, 10);
@@ -115,7 +99,7 @@ public class PlayerTests
         Play.Frames(150); // time power for one jump back
         var healthBar = Play.Find("PlayerHealthSlider").GetComponent<Slider>();
         var pawn = PlayerController.LocalPlayerContr.Pawn;
-        var enemy = Enemy(5, 0);
+        var enemy = Play.Enemy(5, 0);
         Play.Frames(2);
 
         StatusEffect.TryDealDamage(new StatusEffect { Damage = 4 }, enemy.Pawn, pawn.EntityHealth); // an enemy's hit
@@ -139,8 +123,8 @@ public class PlayerTests
     [Fact]
     public void AShotFiredInThePastHurtsTheEnemyOnce()
     {
-        var pawn = HostWithRevolver();
-        var enemy = Enemy(2.5f, 0);
+        var pawn = Play.HostWithRevolver();
+        var enemy = Play.Enemy(2.5f, 0);
         Play.Run("frames 200", "key Q down", "frames 2", "key Q up", "frames 10"); // back to when the enemy already stood there
         Play.Run("button 0 down", "frames 2", "button 0 up", "frames 30");
         Assert.Equal(0.8f, enemy.PercentHealth, 3); // the shot's present path and its past path are one hit

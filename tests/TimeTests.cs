@@ -100,4 +100,59 @@ public class TimeTests
         Assert.Equal(-2.35f, past.transform.position.y, 0.3f);
         Assert.Empty(StandIn.Errors);
     }
+
+    [Fact]
+    public void AShotsPastCopyDoesNotEndItOnItsFirstTick()
+    {
+        Play.HostWithRevolver();
+        Play.Run("mouse 960 1000", "frames 5", "button 0 down", "frames 1", "button 0 up", "frames 10");   // north, over the shooter's own past copy
+        var shot = Object.FindObjectsOfType<DebugProjectile>().Single(p => p.GetIsPresentObject());
+        Assert.True(shot.IsActive);
+        Assert.Empty(StandIn.Errors);
+    }
+
+    [Fact]
+    public void APresentHitReplayedByTheShotsPastCopyCountsOnce()
+    {
+        Play.HostWithRevolver();
+        var health = Play.Enemy(4, 0);
+        for (int i = 0; i < 2; i++) Play.Run("button 0 down", "frames 1", "button 0 up", "frames 40");
+        Assert.Equal(0.6f, health.PercentHealth, 3);
+
+        Play.Run("key Q down", "frames 1", "key Q up");   // back before both hits, which the shots' past copies meet again
+        FramesUntilSynch(900);
+        Assert.Equal(0.6f, health.PercentHealth, 3);
+        Assert.Empty(StandIn.Errors);
+    }
+
+    [Fact]
+    public void DeathAndReviveAreRaisedOncePerChange()
+    {
+        Play.HostWithRevolver();
+        var enemy = Play.Enemy(2.5f, 0).Pawn;
+        var deaths = new System.Collections.Generic.List<(string, bool)>();
+        enemy.OnDeath += died => deaths.Add(("enemy", died));
+        Pawn.OnDeath += died => deaths.Add(("player", died));
+        Play.Frames(200);
+        StatusEffect.TryDealDamage(new StatusEffect { Damage = 10 }, Pawn, enemy.EntityHealth);
+        int diedAt = enemy.TimeObjectTickData.tickDiedAt;
+        Play.Frames(20);
+        StatusEffect.TryDealDamage(new StatusEffect { Damage = 10 }, Pawn, Pawn.EntityHealth);
+        Play.Run("frames 2", "key Q down", "frames 1", "key Q up", "frames 10");   // the jump revives Player 1,
+        Play.Run("button 0 down", "frames 1", "button 0 up", "frames 30");        // whose shot kills the enemy earlier
+        Assert.True(enemy.TimeObjectTickData.tickDiedAt < diedAt);
+        Assert.Equal(new[] { ("enemy", true), ("player", true), ("player", false) }, deaths);
+        Assert.Empty(StandIn.Errors);
+    }
+
+    [Fact]
+    public void AWeaponsCooldownRunsOnceScaledInASlowTimeline()
+    {
+        Play.HostWithRevolver();
+        Play.Run("mouse 960 0", "frames 5", "button 0 down", "frames 1", "button 0 up", "frames 1");
+        Play.Run("key Q down", "frames 1", "key Q up", "frames 42");   // the past starts still and speeds up: 0.25 s of it by now
+        Play.Run("button 0 down", "frames 1", "button 0 up", "frames 2");
+        Assert.Equal(2, Object.FindObjectsOfType<DebugProjectile>().Count(p => p.GetIsPresentObject()));
+        Assert.Empty(StandIn.Errors);
+    }
 }

@@ -102,8 +102,9 @@ namespace Desynched.Health
             if (instigator.GetTimeMode() == TimeMode.TimeMachine)
             {
                 // In time-machine mode, the check happens before applying the effect. A rejected
-                // action must not leave damage that can never be undone.
-                if (!instigator.CanRegisterTimeAction(action))
+                // action must not leave damage that can never be undone. A copy replaying a hit
+                // its present object already dealt is rejected too, at the copy's tick.
+                if (!instigator.CanRegisterTimeAction(action) || !TimeManager.CanRegisterTimeAction(instigator.GetPresentObject(), action))
                     return false;
                 
                 entityHealth.ReceiveStatusEffect(effect, currentTick, cordId, new TimeActionArgs()

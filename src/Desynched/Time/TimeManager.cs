@@ -306,7 +306,9 @@ namespace Desynched.Time
                 else if (tObj.GetIsDesyncCopy() || tObj.GetTimeMode() != TimeMode.Synch) continue;
 
                 tObj.CurrentTick = syncTick;
-                tObj.SyncUpdate(syncTick, syncDeltaTime);
+                // One tick is one tickInterval of its timeline: the scale already sets how many
+                // ticks run, so the step is not scaled again (as TimePhysics steps ticks too).
+                tObj.SyncUpdate(syncTick, tickInterval);
             }
         }
         private void HandleDesyncTick()

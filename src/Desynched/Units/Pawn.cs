@@ -545,8 +545,10 @@ namespace Desynched.Units
 
         public virtual void Death(bool died, int tickDiedAt)
         {
-            //If already in this state, return
-            if(IsAlive == !died && tickDiedAt == TimeObjectTickData.tickDiedAt) { return; }
+            //If already in this state, return (alive: no death tick, int.MaxValue)
+            if(IsAlive == !died && (died ? tickDiedAt : int.MaxValue) == TimeObjectTickData.tickDiedAt) { return; }
+            // OnDeath is raised once per change; a death moved to an earlier tick is no new death.
+            bool changed = died == (TimeObjectTickData.tickDiedAt == int.MaxValue);
 
             //copy never invokes this
             if(IsCopy) { throw new Exception("Copy called OnDeath"); }
@@ -600,7 +602,7 @@ namespace Desynched.Units
                 SetRigidbodySimulated(true);
             }
 
-            OnDeath?.Invoke(died);
+            if(changed) OnDeath?.Invoke(died);
         }
 
         protected List<Force> Forces = new List<Force>();

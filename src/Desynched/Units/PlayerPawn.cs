@@ -188,8 +188,8 @@ namespace Desynched.Units
             }
 
             // A present pawn in desync mode still simulates and records, so its copies can replay
-            // it later.
-            if (hasAuthority) AuthorityOnUpdate(UnityEngine.Time.deltaTime * CurrentTimeScale);
+            // it later; one tick is one tickInterval of its timeline, the scale set the tick count.
+            if (hasAuthority) AuthorityOnUpdate(TimeManager.tickInterval);
 
             EntityHealth.Tick();
             StoreState(tick);

@@ -1,8 +1,9 @@
 // Stand-in for the Input System package: Mouse.current and input actions built in code (maps,
 // assets, bindings by control path, the 2DVector composite), read from the stand-in's input state.
-// At the start of each frame enabled actions update their value and raise performed and
-// canceled: a button when a bound key goes down (performed) or up (canceled); a value action when
-// it leaves zero or changes (performed) or returns to zero (canceled).
+// Each frame, after its fixed steps and before Update (the package's default update mode), enabled
+// actions update their value and raise performed and canceled: a button when a bound key goes down
+// (performed) or up (canceled); a value action when it leaves zero or changes (performed) or
+// returns to zero (canceled).
 using System;
 using System.Collections.Generic;
 using System.Linq;
