@@ -259,8 +259,8 @@ namespace Desynched.Weapons
         [ClientRpc(includeOwner = false)]
         private void RPC_ShotVisuals()
         {
-            //Only for clients other than the shooter's, which played them in LocalOnShoot: on the host, its own and the AI's guns.
-            if (isServer && (hasAuthority || connectionToClient == null)) return;
+            //Only for clients other than the shooter's, which played them in LocalOnShoot.
+            if (HostPlayedVisuals) return;
 
             ShotFX();
         }

@@ -161,9 +161,15 @@ namespace Desynched.Weapons
         [ClientRpc(includeOwner = false)]
         private void ClientOnMelee(Vector2 pos, float rot)
         {
-            if (isServer && (hasAuthority || connectionToClient == null)) return; // the host played its own and the AI's in LocalOnMelee
+            if (HostPlayedVisuals) return;
             MeleeVisuals(pos, rot);
         }
+
+        /// <summary>
+        /// On the host, its own weapons and the AI's already played their visuals locally
+        /// (LocalOnMelee, LocalOnShoot), so their includeOwner = false RPCs skip them there.
+        /// </summary>
+        protected bool HostPlayedVisuals => isServer && (hasAuthority || connectionToClient == null);
         
         protected virtual void LocalOnMelee(Vector2 pos, float rot)
         {
