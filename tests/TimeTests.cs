@@ -146,6 +146,19 @@ public class TimeTests
     }
 
     [Fact]
+    public void AnErasedShotsHitIsGoneWhenItsTargetDiesBeforeIt()
+    {
+        Play.HostWithRevolver();
+        var enemy = Play.Enemy(4, 0).Pawn;
+        Play.Run("button 0 down", "frames 1", "button 0 up", "frames 30");
+        var shot = Object.FindObjectsOfType<DebugProjectile>().Single(p => p.GetIsPresentObject());
+        int hitTick = shot.TimeObjectTickData.lastActiveTick;
+        shot.EraseExistence();                 // as its shooter's death before the shot erases it
+        enemy.Death(true, hitTick - 1);        // as a hit from the past kills the enemy before the shot's hit
+        Assert.Empty(StandIn.Errors);
+    }
+
+    [Fact]
     public void AWeaponsCooldownRunsOnceScaledInASlowTimeline()
     {
         Play.HostWithRevolver();

@@ -764,8 +764,8 @@ namespace Desynched.Time
                 return;
             }
 
-            // Actions this object started are also removed from the per-tick index. A tick's list
-            // is dropped once it is empty, so lookups find nothing there.
+            // Actions this object started are also removed from the per-tick and target indexes. A
+            // tick's list is dropped once it is empty, so lookups find nothing there.
             I._timeObjects.Remove(timeObject);
 
             if (I._instigatorTimeActionDict.TryGetValue(timeObject, out List<TimeAction> timeActions))
@@ -773,6 +773,7 @@ namespace Desynched.Time
                 foreach (TimeAction action in timeActions)
                 {
                     I._tickToActionDict[action.Tick].Remove(action);
+                    if (action.Target != null) I._targetReferencesDict[action.Target].Remove(action);
 
                     if (I._tickToActionDict[action.Tick].Count == 0) I._tickToActionDict.Remove(action.Tick);
                 }
@@ -993,8 +994,18 @@ namespace Desynched.Time
                 ServerSetSyncTick(jumpTick, false);
                 RewindTimeActions(timeObject, desync, jumpTick, new TimeActionArgs { TimeActionTarget = TimeActionTarget.Destructible });
 
-                _syncTimeScaleMode = player.BulletTimeEnabled ? TimeScaleMode.Slow : TimeScaleMode.Resync;
-                I._syncTimeScale = 0;
+                // A jump behind desync swaps the timelines and so moves the player into desync: the
+                // timeline that starts again from 0 is the one the player is in.
+                if (timeObject.GetTimeMode() == TimeMode.Desynch)
+                {
+                    _desyncTimeScaleMode = player.BulletTimeEnabled ? TimeScaleMode.Slow : TimeScaleMode.Resync;
+                    I._desyncTimeScale = 0;
+                }
+                else
+                {
+                    _syncTimeScaleMode = player.BulletTimeEnabled ? TimeScaleMode.Slow : TimeScaleMode.Resync;
+                    I._syncTimeScale = 0;
+                }
             }
             Debug.Log($"jumped {gap} ticks back to past from {desync} to {jumpTick}");
 
@@ -1118,6 +1129,7 @@ namespace Desynched.Time
                         if (action.Undo != null) action.Undo?.Invoke(args);
                         if (!_tickToActionDict[action.Tick].Remove(action))
                             throw new Exception($"Unable to remove timeaction of tick {action.Tick} from tickToActionDict");
+                        if (action.Target != null) _targetReferencesDict[action.Target].Remove(action);
 
                         return true;
                     }

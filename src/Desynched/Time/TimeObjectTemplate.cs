@@ -528,10 +528,11 @@ namespace Desynched.Time
         }
 
         /// <summary>
-        /// On the server this re-enters SetPhysicsData, and it writes the SyncVar only when
-        /// SyncPhysicData is on and the server has authority.
+        /// The server takes the owner's value and writes the SyncVar, which carries it on to the
+        /// other clients.
         /// </summary>
-        private void Cmd_SetPhysicsData(PhysicsData physicsData) => SetPhysicsData(physicsData);
+        [Command]
+        private void Cmd_SetPhysicsData(PhysicsData physicsData) => InitPhysicsData(physicsData);
 
         protected virtual void ApplyPhysicsData()
         {

@@ -19,7 +19,7 @@ namespace Desynched.Time
     {
         /// <summary>
         /// Set only on the server in Awake; a second instance destroys the earlier one's GameObject
-        /// and then returns, so it does not take over as I.
+        /// and takes over as I.
         /// </summary>
         public static TimePhysics I;
         
@@ -94,11 +94,13 @@ namespace Desynched.Time
             {
                 Destroy(I.gameObject);
                 Debug.LogWarning("Duplicate TimePhysics Manager destroyed.");
+                I = this;
                 return;
             }
             I = this;
 
-            Initialize();
+            // Objects registered before Awake have created the scene already.
+            if (!_scene.IsValid()) Initialize();
         }
 
         public static void Initialize()
@@ -484,8 +486,8 @@ namespace Desynched.Time
                     }
 
                     // If the first lookup failed, sceneObject is default and its GameObject is
-                    // null; using null as a Dictionary key throws ArgumentNullException.
-                    if(_gameObjectToSceneObjectDict.TryGetValue(sceneObject.GameObject, out var goSceneObject))
+                    // null, which is not looked up: a null Dictionary key throws.
+                    if(sceneObject.GameObject is not null && _gameObjectToSceneObjectDict.TryGetValue(sceneObject.GameObject, out var goSceneObject))
                     {
                         _gameObjectToSceneObjectDict.Remove(sceneObject.GameObject);
                     }
@@ -507,7 +509,7 @@ namespace Desynched.Time
                         Debug.LogError($"{timePhysicsObject2D.name} found in timePhysicsObjects list but not in staticSceneObjects dict.");
                     }
                     
-                    if(_gameObjectToSceneObjectDict.TryGetValue(sceneObject.GameObject, out var goSceneObject))
+                    if(sceneObject.GameObject is not null && _gameObjectToSceneObjectDict.TryGetValue(sceneObject.GameObject, out var goSceneObject))
                     {
                         _gameObjectToSceneObjectDict.Remove(sceneObject.GameObject);
                     }
