@@ -105,6 +105,7 @@ public class PlayerTests
         StatusEffect.TryDealDamage(new StatusEffect { Damage = 4 }, enemy.Pawn, pawn.EntityHealth); // an enemy's hit
         Play.Frames(40); // past the 0.5 s of invulnerability
         Assert.Equal(0.6f, pawn.EntityHealth.PercentHealth, 3);
+        Assert.Equal(0.6f, ((Pawn)pawn.GetSyncObject()).EntityHealth.PercentHealth, 3); // and the sync copy that records this timeline
         Assert.Equal(0.15f + 0.086f * 12 / 2, healthBar.value, 3); // 12 of 20 bars
         StatusEffect.TryDealDamage(new StatusEffect { Damage = 6 }, enemy.Pawn, pawn.EntityHealth);
         Play.Frames(2);

@@ -126,6 +126,22 @@ public class TimeTests
     }
 
     [Fact]
+    public void AHitInThePastKeepsTheLaterHits()
+    {
+        Play.HostWithRevolver();
+        var enemy = Play.Enemy(2.5f, 0);
+        Play.Frames(200);
+        for (int i = 0; i < 4; i++) Play.Run("button 0 down", "frames 1", "button 0 up", "frames 20");
+        Assert.Equal(0.2f, enemy.PercentHealth, 3);
+
+        Play.Run("key Q down", "frames 1", "key Q up", "frames 30");            // back before the four shots,
+        Play.Run("button 1 down", "frames 1", "button 1 up", "frames 5");       // a melee hit (2) on the enemy's past:
+        Assert.Equal(0f, enemy.PercentHealth, 3);                                 // the third shot after it now kills
+        Assert.False(enemy.Pawn.IsAlive);
+        Assert.Empty(StandIn.Errors);
+    }
+
+    [Fact]
     public void DeathAndReviveAreRaisedOncePerChange()
     {
         Play.HostWithRevolver();

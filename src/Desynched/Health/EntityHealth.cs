@@ -103,7 +103,7 @@ namespace Desynched.Health {
 		/// <summary>
 		/// Applies an effect to the right timeline objects. copyId must be a valid index into
 		/// desyncEntityHealths. A sync copy exists for copyId only when the list has at least
-		/// copyId + 2 entries.
+		/// copyId + 1 entries.
 		/// </summary>
 		public virtual void ReceiveStatusEffect(StatusEffect statusEffect, int tick, int copyId, TimeActionArgs args) {
 			if (copyId < 0) {
@@ -120,7 +120,7 @@ namespace Desynched.Health {
 
 			EntityHealth syncObject = null;
 			var hpSyncPrev = -1f;
-			if (presentObject.syncEntityHealths.Count - 1 > copyId) {
+			if (presentObject.syncEntityHealths.Count > copyId) {
 				syncObject = presentObject.syncEntityHealths[copyId];
 				hpSyncPrev = syncObject.currentHealth;
 			}
@@ -176,7 +176,7 @@ namespace Desynched.Health {
 					}
 
 					var triggeredDeath =
-						!presentObject.ApplyStatusEffect(statusEffect, tick, false);
+						presentObject.ApplyStatusEffect(statusEffect, tick, false);
 					// The desync copy only takes hits that happen exactly on the desync tick.
 					if (tick == TimeManager.desyncTick) {
 						desyncObject.ApplyStatusEffect(statusEffect, tick, false);
@@ -238,8 +238,8 @@ namespace Desynched.Health {
 		}
 
 		/// <summary>
-		/// Returns true while health stays above zero. Replays ignore invulnerability and do not
-		/// grant new invulnerability.
+		/// Returns true while health stays above zero, even though the caller names the result
+		/// triggeredDeath. Replays ignore invulnerability and do not grant new invulnerability.
 		/// </summary>
 		protected bool ApplyStatusEffect(StatusEffect statusEffect, int tick, bool isReplay) {
 			//Apply
@@ -329,7 +329,7 @@ namespace Desynched.Health {
 
 			EntityHealth syncObject = null;
 			var hpSyncPrev = -1f;
-			if (presentObject.syncEntityHealths.Count - 1 > copyId) {
+			if (presentObject.syncEntityHealths.Count > copyId) {
 				syncObject = presentObject.syncEntityHealths[copyId];
 				hpSyncPrev = syncObject.currentHealth;
 			}

@@ -110,7 +110,9 @@ namespace Desynched.Network
 
         public static GameObject GetOtherPlayerGameObject()
         {
-            return NetworkIdentity.spawned[GetRemotePlayerController().PawnNetID].gameObject;
+            // Null as long as GetRemotePlayerController finds no other player.
+            var remote = GetRemotePlayerController();
+            return remote ? NetworkIdentity.spawned[remote.PawnNetID].gameObject : null;
         }
 
         private void Awake()

@@ -206,6 +206,8 @@ namespace Desynched.Player
         [Command]
         void CmdTimeJumpBack()
         {
+            // The server checks the client's meter against its own, as TimeJumpBack does.
+            if (TimePowerCurrent < TimeJump.TicksJumpedBackPerUse) return;
             ServerTimeJumpBack();
         }
 
@@ -330,16 +332,18 @@ namespace Desynched.Player
         {
             playerInputs = new PlayerInputs();
             InputManager.Inputs.Enable();
+            playerInputs.Enable();
             // These handlers read Pawn when they fire, so input arriving before the pawn reference
-            // is set will dereference null.
-            InputManager.Inputs.Gameplay.PrimaryAction.performed += x => Pawn.PrimaryActionInput(true);
-            InputManager.Inputs.Gameplay.PrimaryAction.canceled += x => Pawn.PrimaryActionInput(false);
-            InputManager.Inputs.Gameplay.SecondaryAction.performed += x => Pawn.SecondaryActionInput(true);
-            InputManager.Inputs.Gameplay.SecondaryAction.canceled += x => Pawn.SecondaryActionInput(false);
-            InputManager.Inputs.Gameplay.TertiaryAction.performed += x => Pawn.TertiaryActionInput(true);
-            InputManager.Inputs.Gameplay.TertiaryAction.canceled += x => Pawn.TertiaryActionInput(false);
-            InputManager.Inputs.Gameplay.Interact.performed += x => Pawn.InteractionInput(true);
-            InputManager.Inputs.Gameplay.Interact.canceled += x => Pawn.InteractionInput(false);
+            // is set will dereference null. They are on this controller's own inputs, which its
+            // OnDisable turns off, so a destroyed controller's handlers no longer fire.
+            playerInputs.Gameplay.PrimaryAction.performed += x => Pawn.PrimaryActionInput(true);
+            playerInputs.Gameplay.PrimaryAction.canceled += x => Pawn.PrimaryActionInput(false);
+            playerInputs.Gameplay.SecondaryAction.performed += x => Pawn.SecondaryActionInput(true);
+            playerInputs.Gameplay.SecondaryAction.canceled += x => Pawn.SecondaryActionInput(false);
+            playerInputs.Gameplay.TertiaryAction.performed += x => Pawn.TertiaryActionInput(true);
+            playerInputs.Gameplay.TertiaryAction.canceled += x => Pawn.TertiaryActionInput(false);
+            playerInputs.Gameplay.Interact.performed += x => Pawn.InteractionInput(true);
+            playerInputs.Gameplay.Interact.canceled += x => Pawn.InteractionInput(false);
             LocalPlayerContr = this;
             PlayerUI.SetUIElementsActive(true, _LocalPlayerData);
             PlayerUI.UpdateTimeBar((float)TimePowerCurrent / TimePowerMax);

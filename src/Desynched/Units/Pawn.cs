@@ -598,6 +598,7 @@ namespace Desynched.Units
                 // int.MaxValue is used as "never died" for the revived pawn and its desync copy.
                 TimeObjectTickData.tickDiedAt = int.MaxValue;
                 _desyncPawn.TimeObjectTickData.tickDiedAt = int.MaxValue;
+                NetworkIsAlive = true;
 
                 SetRigidbodySimulated(true);
             }

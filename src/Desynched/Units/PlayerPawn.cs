@@ -160,6 +160,8 @@ namespace Desynched.Units
             if (IsPresentObject)
             {
                 if (hasAuthority) AuthorityOnUpdate(deltaTime);
+                // A client's weapon runs on the server too, whose copy checks the client's shots.
+                else if (EquippedWeapon) EquippedWeapon.WeaponUpdate(deltaTime);
 
                 EntityHealth.Tick();
 
@@ -190,6 +192,7 @@ namespace Desynched.Units
             // A present pawn in desync mode still simulates and records, so its copies can replay
             // it later; one tick is one tickInterval of its timeline, the scale set the tick count.
             if (hasAuthority) AuthorityOnUpdate(TimeManager.tickInterval);
+            else if (EquippedWeapon) EquippedWeapon.WeaponUpdate(TimeManager.tickInterval);
 
             EntityHealth.Tick();
             StoreState(tick);

@@ -132,6 +132,10 @@ namespace Desynched.Weapons
         {
             if(IsReloading)
                 return;
+
+            // The server's copy of a client's gun reloads too, as it checks the client's shots.
+            if (!isServer)
+                Cmd_Server_Reload();
             
             IsReloading = true;
 
@@ -229,10 +233,23 @@ namespace Desynched.Weapons
         [Command]
         private void Cmd_Server_SpawnProjectiles(ShotData[] shotDatas)
         {
-            if (shotDatas == null || shotDatas.Length > ProjectilesPerShot)
+            // The server's copy of the gun (updated by its pawn) checks the shot as TryShoot does,
+            // counts it, and fires it from its own muzzle.
+            if (shotDatas == null || shotDatas.Length > ProjectilesPerShot || RemainingShotCooldown > 0 || IsReloading || Magazine_Current == 0)
                 return;
 
+            for (int i = 0; i < shotDatas.Length; i++)
+                shotDatas[i].Position = Muzzle.position;
+            Magazine_Current--;
+            RemainingShotCooldown += TimeBetweenShots;
+
             Server_SpawnProjectiles(shotDatas);
+        }
+
+        [Command]
+        private void Cmd_Server_Reload()
+        {
+            Reload();
         }
 
         [Server]

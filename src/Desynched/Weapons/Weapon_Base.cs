@@ -101,7 +101,7 @@ namespace Desynched.Weapons
             Transform t = Instigator.transform;
 
             Vector2 origin = (Vector2) t.position + AimDirection * 2f;
-            float rotation = (float)(57.29578 * System.Math.Acos(Vector2.Dot(t.right, AimDirection)));
+            float rotation = (float)(57.29578 * System.Math.Atan2(t.right.x * AimDirection.y - t.right.y * AimDirection.x, Vector2.Dot(t.right, AimDirection)));
 
             if(isServer)
                 Server_Melee(origin, rotation);
@@ -114,7 +114,13 @@ namespace Desynched.Weapons
         [Command]
         protected void Cmd_Server_Melee(Vector2 pos, float rotation)
         {
-            Server_Melee(pos, rotation);
+            // The server's copy of the weapon (updated by its pawn) checks the cooldown as TryMelee
+            // does, and the swing lands where its own instigator stands and aims.
+            if (MeleeCooldownRemaining > 0)
+                return;
+            MeleeCooldownRemaining += MeleeCooldown;
+
+            Server_Melee((Vector2) Instigator.transform.position + AimDirection * 2f, rotation);
         }
 
         protected void Server_Melee(Vector2 pos, float rotation)
