@@ -62,8 +62,6 @@ public static partial class Game
         Fill(gInit, new Action[] { getPatrolPoints }, To(patrolPointsFull, gPatrol, remain));
         Fill(gPatrol, new Action[] { patrol }, To(aggro, gChase, remain), To(gettingHit, gChase, remain), To(onDeath, gDead, remain));
         // In range and in sight: AttackRange then LineOfSight (the last switch of a tick wins).
-        // AttackRangeANDLoS would see the player only on contact: its second ray starts
-        // AimDirection * 5 ahead, and the aim is the whole vector to the player.
         Fill(gChase, new Action[] { chase }, To(attackRange, gAttack, remain), To(lineOfSight, remain, gChase));
         Fill(gAttack, new Action[] { stop, attack }, To(lineOfSight, remain, gChase), To(emptyMag, gReload, remain));
         Fill(gReload, new Action[] { stop }, To(emptyMag, remain, gChase));

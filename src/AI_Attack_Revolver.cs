@@ -16,7 +16,7 @@ public class AI_Attack_Revolver : AI_Attack_Base
 
     private void Awake()
     {
-        weaponHolder = transform.Find("WeaponHolder").gameObject;
+        weaponHolder = transform.Find("WeaponHolder")?.gameObject;
         if (weaponHolder != null)
         {
             shotSpawn = weaponHolder.transform.Find("ShotSpawn");

@@ -31,9 +31,9 @@ public class EnemySpawner : NetworkBehaviour
     }
 
     [Command]
-    private void CmdServerHandleEnemySpawn(GameObject prefab)
+    private void CmdServerHandleEnemySpawn(string prefabName)
     {
-        ServerHandleEnemySpawn(prefab);
+        ServerHandleEnemySpawn(NetworkManager.singleton.spawnPrefabs.Find(prefab => prefab.name == prefabName));
     }
     
     public void SpawnEnemy(GameObject prefab)
@@ -42,7 +42,7 @@ public class EnemySpawner : NetworkBehaviour
         if (isServer)
             ServerHandleEnemySpawn(prefab);
         else
-            CmdServerHandleEnemySpawn(prefab);
+            CmdServerHandleEnemySpawn(prefab.name);
         
     }
 }

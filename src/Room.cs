@@ -243,7 +243,7 @@ public abstract class Room : NetworkBehaviour
     protected void TeleportOtherPlayerToRoom (PlayerPawn currentPlayerInRoom)
     {
         Debug.Log($"{name} teleport other Player to room");
-        Debug.Log($" local exists: {PlayerController.LocalPlayerExists}, entered: {currentPlayerInRoom}, pawn: {PlayerController.LocalPlayerContr.Pawn}");
+        Debug.Log($" local exists: {PlayerController.LocalPlayerExists}, entered: {currentPlayerInRoom}, pawn: {PlayerController.LocalPlayerContr?.Pawn}");
         if (PlayerController.LocalPlayerExists && currentPlayerInRoom == PlayerController.LocalPlayerContr.Pawn)
         {
             Debug.Log($"current player is Player 1");

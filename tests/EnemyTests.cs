@@ -53,6 +53,18 @@ public class EnemyTests
     }
 
     [Fact]
+    public void AttackRangeAndLineOfSightSeesANearPlayerAndNoneWhenNoneIsTracked()
+    {
+        Play.HostNewGame();
+        var grunt = Spawn("AI_Grunt", -2, 3);   // 3 units north of Player 1
+        var decision = ScriptableObject.CreateInstance<AttackRangeANDLoSDecision>();
+        Assert.False(decision.Decide(grunt, 0));   // no player tracked before its first tick: threw
+
+        Play.Frames(30);   // it aims at Player 1
+        Assert.True(decision.Decide(grunt, 0));   // was false: the second ray started past a player this near
+    }
+
+    [Fact]
     public void InmateChargeHitsWithKnockback()
     {
         Play.HostNewGame();

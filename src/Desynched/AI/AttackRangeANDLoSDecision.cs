@@ -8,8 +8,6 @@ namespace Desynched.AI
     {
         public override bool Decide(StateController controller, float deltaTime)
         {
-            // CheckIfInAttackRange dereferences closestPlayer, so this decision expects a tracked
-            // player.
             if (CheckIfInAttackRange(controller) && CheckLineOfSight(controller))
             {
                 return true;
@@ -24,6 +22,8 @@ namespace Desynched.AI
 
         public bool CheckIfInAttackRange(StateController controller)
         {
+            if (controller.closestPlayer == null) return false;
+
             if (Vector2.Distance(controller.Pawn.transform.position, controller.closestPlayer.transform.position) <=
                 controller.enemyStats.attackRange)
             {
@@ -43,11 +43,11 @@ namespace Desynched.AI
             RaycastHit2D rayHit = Physics2D.Raycast(controller.Pawn.transform.position,
                 controller.Pawn.AimDirection, 100);
 
-            // If the first hit is the enemy's own body, cast again from 5 units further along the
+            // If the first hit is the enemy's own body, cast again from its size further along the
             // aim to skip past it.
             if (rayHit.rigidbody == controller.debugCharacterRB)
             {
-                rayHit = Physics2D.Raycast(rayHit.point + (controller.Pawn.AimDirection * 5),
+                rayHit = Physics2D.Raycast(rayHit.point + (controller.Pawn.AimDirection.normalized * rayHit.collider.bounds.size.magnitude),
                     controller.Pawn.AimDirection, 100);
             }
 

@@ -23,7 +23,7 @@ namespace Desynched.AI
         public override void OnStateExit(StateController controller) { }
 
         /// <summary>
-        /// Not called from Act. It must be invoked explicitly, and it marks the AI as exploded.
+        /// Not called from Act. It must be invoked explicitly, and on the server it marks the AI as exploded.
         /// </summary>
         public void Explode(StateController controller)
         {
@@ -55,7 +55,8 @@ namespace Desynched.AI
 
                 angle += angleStep;
             }
-            controller.aiBase.exploded = true;
+            // Only the server spawns the projectiles: a command on this asset never reaches it.
+            controller.aiBase.exploded = controller.Pawn.isServer;
         }
 
         [Server]

@@ -32,11 +32,9 @@ namespace Desynched.AI
                     Debug.Log("randomDIR: " + randomDir);
 
                     NavMeshHit hit;
-                    // The result of SamplePosition is ignored. If nothing is found within 4 units,
-                    // hit.position is still added.
-                    NavMesh.SamplePosition(randomDir, out hit, 4f, NavMesh.AllAreas);
-
-                    controller.patrolPointList.Add(hit.position);
+                    // A point with no navmesh within 4 units is skipped; the next run fills the list up.
+                    if (NavMesh.SamplePosition(randomDir, out hit, 4f, NavMesh.AllAreas))
+                        controller.patrolPointList.Add(hit.position);
                     Debug.Log("PatrolPOINTLIST: " + controller.patrolPointList.Count);
                 }
             }

@@ -43,6 +43,7 @@ namespace UnityEngine
 
         public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
         public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
+        public Vector3 size => m_Extents * 2f;
 
         public void SetMinMax(Vector3 min, Vector3 max)
         {

@@ -104,7 +104,6 @@ namespace Desynched.Level.Rooms
             NetworkServer.Spawn(enemy);
 
             enemy.GetComponent<StateController>().OnPawnDeath += OnEnemyDeath;
-            enemyPrefab.OnPawnDeath += OnEnemyDeath;
             
             _currentWaveEnemyCount++;
         }
