@@ -66,4 +66,25 @@ public class DialogueTests
         Assert.Null(Shown(bubble));
         Assert.Empty(StandIn.Errors);
     }
+
+    [Fact]
+    public void APlayerLineCalledWhileAnotherRunsStartsAtItsFirstBlock()
+    {
+        Play.HostNewGame();
+        var bubble = ((PlayerPawn)PlayerController.LocalPlayerContr.Pawn).playerDialogue;
+
+        Game.PlayerLines.CallDialogueOnPlayer1(0);
+        Play.Frames(70);
+        Game.PlayerLines.CallDialogueOnPlayer1(1);
+        Play.Frames(60);
+        Assert.Equal("Too slow!", Shown(bubble));
+        Play.Frames(40); // past its last block, fading out
+        Game.PlayerLines.CallDialogueOnPlayer1(2);
+        Play.Frames(60);
+        Assert.StartsWith("A lever", Shown(bubble));
+        Assert.Equal(1f, bubble.GetComponent<CanvasGroup>().alpha);
+        Play.Frames(150);
+        Assert.Null(Shown(bubble)); // the earlier lines do not come back
+        Assert.Empty(StandIn.Errors);
+    }
 }

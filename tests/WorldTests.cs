@@ -123,6 +123,8 @@ public class WorldTests
         var side = Door("Door_Side");
         PressE();
         Assert.True(side.IsOpened);
+        var opened = side.transform.Find("Opened").GetComponentInChildren<SpriteRenderer>();
+        Assert.Equal(1f, opened.material.GetFloat(Shader.PropertyToID("Highlight"))); // the visual hidden at the start is highlighted too
         PressE();
         Assert.False(side.IsOpened);
 

@@ -201,7 +201,8 @@ namespace Desynched.DialogueSystem
                 FadeUI(false, 0.2f, 0f);
                 var sequence = DOTween.Sequence();
                 sequence.AppendInterval(0.8f);
-                sequence.AppendCallback(() => { SetVisible(false); });
+                // A dialogue started in the meantime keeps the bubble.
+                sequence.AppendCallback(() => { if (currentTextBlockIndex < 0) SetVisible(false); });
                 dialogueDone = true;
                 return;
             }
@@ -225,6 +226,13 @@ namespace Desynched.DialogueSystem
 
         public void AutoDisplayDialogue(float timeDisplaying, DialogueData dialogueData)
         {
+            // A new dialogue ends a chain that is still running, or fading out, and starts at its
+            // own first block with the bubble faded in again.
+            StopAllCoroutines();
+            currentTextBlockIndex = -1;
+            textDisplayInProgress = false;
+            dialogueDone = false;
+            SetVisible(false);
             _dialogueData = dialogueData;
             StartCoroutine(AutoHandleTextBlock(timeDisplaying));
         }

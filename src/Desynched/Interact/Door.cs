@@ -32,8 +32,10 @@ namespace Desynched.Interact
             // instantiates this prefab.
             _Prefab = Resources.Load<GameObject>("NetworkPrefabs/Interact/" + PrefabName);
             
-            _openedDoorSpriteRenderers = _openedDoor.GetComponentsInChildren<SpriteRenderer>();
-            _closedDoorSpriteRenderers = _closedDoor.GetComponentsInChildren<SpriteRenderer>();
+            // One of the two visuals is inactive (OnValidate shows only the start state), so
+            // inactive renderers are collected too.
+            _openedDoorSpriteRenderers = _openedDoor.GetComponentsInChildren<SpriteRenderer>(true);
+            _closedDoorSpriteRenderers = _closedDoor.GetComponentsInChildren<SpriteRenderer>(true);
 
             var material = gameObject.GetDesyncMaterial();
             foreach (SpriteRenderer sr in _openedDoorSpriteRenderers)

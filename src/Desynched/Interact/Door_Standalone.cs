@@ -1,5 +1,6 @@
 using Mirror;
 using Desynched.Network;
+using Desynched.Time;
 using Desynched.Units;
 using UnityEngine;
 
@@ -32,10 +33,11 @@ namespace Desynched.Interact
                 return;
             }
 
-            if (IsOpened)
+            // The pawn's time mode decides whether the present door or its desync copy changes,
+            // and the state of that door decides whether it opens or closes.
+            Door door = interactingPawn.GetTimeMode() == TimeMode.Desync ? (Door)GetDesyncObject() ?? this : this;
+            if (door.IsOpened)
             {
-                // The pawn's time mode decides whether the present door or its desync copy
-                // changes.
                 CloseDoor(interactingPawn.GetTimeMode());
             }
             else

@@ -294,7 +294,7 @@ namespace Desynched.Interact
             Sprite sprite = active ? _handleActiveSprite : _handleDisabledSprite;
             if (handleSR.sprite != sprite)
             {
-                handleSR.sprite ??= sprite;
+                handleSR.sprite = sprite;
             }
         }
         
@@ -485,7 +485,7 @@ namespace Desynched.Interact
             }
             else
             {
-                SetActive(!startState, TimeActionTarget.Both, CurrentTick);
+                SetActive(!startState, TimeActionTarget.Both, TimeManager.syncTick);
 
                 if (TimedLever && !startState)
                 {

@@ -30,10 +30,19 @@ namespace Desynched.Interact {
 		}
 
 		/// <summary>
-		/// Runs on every client, so each one loads the weapon prefab and builds the sprite and
-		/// collider locally from the synced WeaponName.
+		/// The server loads the weapon prefab that OnInteract hands out, and builds the sprite and
+		/// collider, from WeaponName.
+		/// </summary>
+		public override void OnStartServer() {
+			Setup();
+		}
+
+		/// <summary>
+		/// Each remote client loads the prefab and builds the sprite and collider locally from the
+		/// synced WeaponName; the host did so in OnStartServer.
 		/// </summary>
 		public override void OnStartClient() {
+			if (isServer) return;
 			Setup();
 		}
 

@@ -52,17 +52,18 @@ namespace Desynched.Puzzles
                 _currentValue_Synched += amount;
             }
             
-            CheckIfValueReached();
+            CheckIfValueReached(timeMode);
         }
 
-        private void CheckIfValueReached()
+        private void CheckIfValueReached(TimeMode timeMode)
         {
-            // Values at or above the target fire the event; in OncePerTime mode the flags are
-            // never cleared, so the event fires at most once per mode.
-            if (AllowDesynchedActions && _currentValue_Desynched >= ValueToReach)
+            // Only the changed mode's value is checked. Values at or above the target fire the
+            // event; in OncePerTime mode the flags are never cleared, so the event fires at most
+            // once per mode.
+            if (timeMode == TimeMode.Desynched && _currentValue_Desynched >= ValueToReach)
             {
-                // In Unlimited mode, every change that leaves the value at or above the target
-                // fires the event again, including decreases.
+                // In Unlimited mode, every change of this mode's value that leaves it at or above
+                // the target fires the event again, including decreases.
                 if (_InvokeMode == InvokeMode.Unlimited || !_eventInvoked_Desynched)
                 {
                     OnConditionMet?.Invoke(TimeMode.Desynched);
@@ -70,7 +71,7 @@ namespace Desynched.Puzzles
                 }
             }
             
-            if (_currentValue_Synched >= ValueToReach)
+            if (timeMode != TimeMode.Desynched && _currentValue_Synched >= ValueToReach)
             {
                 if (_InvokeMode == InvokeMode.Unlimited || !_eventInvoked_Synched)
                 {

@@ -44,6 +44,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Coroutines.Start(this, InvokeLater(methodName, time, repeatRate));
         public void CancelInvoke() => Coroutines.StopAll(this, invokesOnly: true);
