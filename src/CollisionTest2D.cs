@@ -13,7 +13,7 @@ public class CollisionTest2D : MonoBehaviour
     private void Start()
     {
         _contactFilter2D = new ContactFilter2D();
-        _contactFilter2D.layerMask = LayerMask;
+        _contactFilter2D.SetLayerMask(LayerMask);
     }
 
 

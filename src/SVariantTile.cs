@@ -39,8 +39,8 @@ public class SVariantTile : TileBase
             return;
         }
 
-        // The chosen variant is kept in a field that the following animation query reads, so that
-        // query must come right after this call for the same cell.
+        // The chosen variant is kept in a field shared by every cell; the animation query picks it
+        // again for its own cell.
         _currentSpriteVariant = GetRandomSpriteVariant(position.x, position.y);
         tileData.sprite = _currentSpriteVariant.spriteFrames[0];
         tileData.color = ColorTint;
@@ -49,6 +49,8 @@ public class SVariantTile : TileBase
     }
     public override bool GetTileAnimationData(Vector3Int position, ITilemap tilemap, ref TileAnimationData tileAnimationData)
     {
+        TileData tileData = default;
+        GetTileData(position, tilemap, ref tileData); // picks _currentSpriteVariant for this cell
         // Variants with fewer than two frames are static.
         if (_currentSpriteVariant == null || _currentSpriteVariant.spriteFrames.Length < 2)
             return false;

@@ -126,7 +126,7 @@ public class ComponentTests
         mover.Add<Rigidbody2D>();
         mover.Add<CircleCollider2D>().radius = 0.5f;
         var physicsObject = mover.Add<TestPhysicsObject>("Speed", 3f);
-        var check = Go("Check").Add<CollisionTest2D>("Radius", 0.5f);
+        var check = Go("Check").Add<CollisionTest2D>("Radius", 0.5f, "LayerMask", (LayerMask)LayerMask.GetMask("Default"));
 
         Play.Frames(10);
         Assert.Equal(0, Private<int>(check, "collisionCount"));

@@ -72,6 +72,11 @@ public class TileTests
                 if (animated) { torches++; Assert.Equal(2, animation.animatedSprites.Length); }
             }
         Assert.InRange(torches, 70, 130);   // weight 1 of 4 over 400 cells
+        for (int x = 0; x < 20; x++)   // asked after every cell's tile data, each cell still animates its own variant
+        {
+            var animation = new TileAnimationData();
+            Assert.Equal(At(map, x, 0) == "decor_torch_0", decor.GetTileAnimationData(new Vector3Int(x, 0, 0), view, ref animation));
+        }
 
         // An auto tile's variant with frames animates too: the floor's centre, 3 : 1 plain or mossy.
         var floor = Game.FloorTile();
@@ -89,7 +94,7 @@ public class TileTests
         Play.Start();
         var tile = ScriptableObject.CreateInstance<SAutoTile>();
         foreach (var f in typeof(AutoTileData).GetFields())
-            f.SetValue(tile.data, new AutoTilePattern { Variants = new[] { new SpriteVariant { spriteFrames = new Sprite[0] } } });
+            f.SetValue(tile.data, new AutoTilePattern());
         var names = new[] { "Floor_Top_Left", "floor_inverse_bot_right", "floor_vertical_top", "floor_horizontal_middle", "floor_center", "floor_center", "floor_center_cracked", "floor_solo", "floor_odd" };
         tile.AutoAddSprites = names.Select(Build.Sprite).ToArray();
         typeof(SAutoTile).GetMethod("OnValidate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tile, null);

@@ -9,7 +9,7 @@ namespace velriRel {
         public SpriteVariant[] Variants;
 
         public AutoTilePattern() {
-            Variants = new SpriteVariant[1];
+            Variants = new SpriteVariant[] { new SpriteVariant { spriteFrames = new Sprite[0] } };
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace velriRel
             if (HasSameTileAtPosition(tileMap, location))
             {
                 // This field lives on the asset and is shared by every cell using it;
-                // GetTileAnimationData reads whatever variant was chosen last.
+                // GetTileAnimationData picks it again for the cell it is asked about.
                 _currentSpriteVariant = pattern.GetRandomSpriteVariant(location.x, location.y);
 
                 // An empty variant sets a magenta 1-pixel placeholder and then throws; the message
@@ -125,6 +125,8 @@ namespace velriRel
         /// </summary>
         public override bool GetTileAnimationData(Vector3Int position, ITilemap tilemap, ref TileAnimationData tileAnimationData)
         {
+            TileData tileData = default;
+            GetTileData(position, tilemap, ref tileData); // picks _currentSpriteVariant for this cell
             if (!HasPatterns() || _currentSpriteVariant == null || _currentSpriteVariant.spriteFrames.Length < 2)
                 return false;
 

@@ -55,8 +55,8 @@ namespace velriRel
 
             if (HasSameTileAtPosition(tileMap, location))
             {
-                // Shared across all cells of this asset, as in SAutoTile; the animation call reads
-                // the last variant chosen.
+                // Shared across all cells of this asset, as in SAutoTile; the animation call picks
+                // it again for its own cell.
                 _currentSpriteVariant = pattern.GetRandomSpriteVariant(location.x, location.y);
 
                 // An empty variant sets a magenta placeholder, then throws with tilemap, cell and
@@ -97,6 +97,8 @@ namespace velriRel
         /// </summary>
         public override bool GetTileAnimationData(Vector3Int position, ITilemap tilemap, ref TileAnimationData tileAnimationData)
         {
+            TileData tileData = default;
+            GetTileData(position, tilemap, ref tileData); // picks _currentSpriteVariant for this cell
             if (  _currentSpriteVariant == null || _currentSpriteVariant.spriteFrames.Length < 2)
                 return false;
 

@@ -204,8 +204,8 @@ namespace Desynched.Audio
             src.clip = clip;
             src.Play();
             // Realtime wait, so the source is returned on schedule even when timeScale changes.
-            // The delay ignores pitch, so a lowered-pitch clip can be cut short.
-            I.StartCoroutine(I.ReturnToPool(src, clip.length));
+            // The delay is scaled by pitch, so a lowered-pitch clip plays to its end.
+            I.StartCoroutine(I.ReturnToPool(src, clip.length / src.pitch));
             return src;
         }
 
