@@ -60,8 +60,9 @@ public class EnemyTests
         var decision = ScriptableObject.CreateInstance<AttackRangeANDLoSDecision>();
         Assert.False(decision.Decide(grunt, 0));   // no player tracked before its first tick: threw
 
-        Play.Frames(30);   // it aims at Player 1
-        Assert.True(decision.Decide(grunt, 0));   // was false: the second ray started past a player this near
+        // Once it aims at Player 1 it sees him (its own shots in flight may hide him later); it
+        // never did: the second ray started past a player this near.
+        Assert.Contains(Enumerable.Range(0, 30), _ => { Play.Frames(1); return decision.Decide(grunt, 0); });
     }
 
     [Fact]
