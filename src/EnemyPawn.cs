@@ -48,7 +48,7 @@ public class EnemyPawn : Pawn, ITimeObject
         EnemyPawn script = result.GetComponent<EnemyPawn>();
 
         script.NetworkPawnController = controller;
-        script.Network_TimeMode = TimeMode.Synched;
+        script.Network_TimeMode = TimeMode.Synch;
         script.NetworkIsActive = true;
         script.Prefab = enemy_prefab;
         script.name = prefabName;
@@ -194,7 +194,7 @@ public class EnemyPawn : Pawn, ITimeObject
     /// </summary>
     protected override void CreateCopy(TimeObjectType timeObjectType)
     {
-        if (timeObjectType == TimeObjectType.SyncObject)
+        if (timeObjectType == TimeObjectType.Sync)
         {
             throw new Exception("SyncObjects not yet implemented for EnemyPawn");
         }
@@ -206,7 +206,7 @@ public class EnemyPawn : Pawn, ITimeObject
         component._presentObject = this;
         component.gameObject.layer = LayerMask.NameToLayer("NoCollision");
         component.tag = tag;
-        component.Network_TimeMode = TimeMode.DeSynched;
+        component.Network_TimeMode = TimeMode.Desynch;
         component.GetComponent<TimePhysicsObject2D>().Register(component.tpoRefData);
         component.NetworkIsActive = true;
         component.GetComponent<EnemyHealth>().InitializeAsClone(base.EntityHealth, timeObjectType, this);

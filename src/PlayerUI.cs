@@ -117,11 +117,11 @@ public class PlayerUI : MonoBehaviour
     {
         switch (timeMode)
         {
-            case TimeMode.Synched:
+            case TimeMode.Synch:
                 TimeModeText.SetText("SYNCHED");
                 TimeModeImage.sprite = SyncImage;
                 break;
-            case TimeMode.DeSynched:
+            case TimeMode.Desynch:
                 TimeModeText.SetText("DESYNCHED");
                 TimeModeImage.sprite = DesyncImage;
                 break;
@@ -135,7 +135,7 @@ public class PlayerUI : MonoBehaviour
     {
         I.OnPlayerTimeDifferenceChanged(0, 0);
         I.OnTimeScaleChanged(1f);
-        I.ChangeTimeMode(TimeMode.Synched);
+        I.ChangeTimeMode(TimeMode.Synch);
     }
 
     private void OnPlayerTimeDifferenceChanged(float player1Diff, float player2Diff)

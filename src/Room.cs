@@ -215,12 +215,12 @@ public abstract class Room : NetworkBehaviour
     {
         foreach (var door in Doors)
         {
-            if (locked) door.CloseDoor(TimeMode.Normal);
+            if (locked) door.CloseDoor(TimeMode.Synch);
             else
             {
                 // Doors are opened in both time modes so neither timeline keeps them shut.
-                door.OpenDoor(TimeMode.Normal);
-                door.OpenDoor(TimeMode.TimeJump);
+                door.OpenDoor(TimeMode.Synch);
+                door.OpenDoor(TimeMode.Desynch);
             }
         }
     }

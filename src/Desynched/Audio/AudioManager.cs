@@ -123,7 +123,7 @@ namespace Desynched.Audio
         public static void PlaySoundAtPosition(Vector2 position, string sound)
         {
             // This overload always plays, regardless of time mode.
-            PlaySoundAtPosition(position, sound, TimeMode.Present, true);
+            PlaySoundAtPosition(position, sound, TimeMode.Synch, true);
         }
 
         /// <summary> Plays a sound file. </summary>
@@ -149,7 +149,7 @@ namespace Desynched.Audio
 
         public static void PlaySound(string sound)
         {
-            PlaySound(sound, TimeMode.Present, true);
+            PlaySound(sound, TimeMode.Synch, true);
         }
 
         /// <summary> Plays a sound file from an array of sound sources at a specific position. </summary>

@@ -29,7 +29,7 @@ namespace Desynched.Cam
 
         private static float _remainingTransitionTime = 0f;
         private static float _syncProgress = 0f;
-        private static TimeMode _targetTimeMode = TimeMode.Present;
+        private static TimeMode _targetTimeMode = TimeMode.Synch;
 
         private void Awake()
         {
@@ -55,7 +55,7 @@ namespace Desynched.Cam
         private void SceneCleanup()
         {
             // On a scene change the effect snaps back to Present at once instead of fading.
-            UpdateTimeMode(TimeMode.Present, true);
+            UpdateTimeMode(TimeMode.Synch, true);
         }
 
         private void OnDisable()
@@ -103,7 +103,7 @@ namespace Desynched.Cam
             if (instant)
             {
                 // Present maps to 0 and Past maps to 1.
-                _syncProgress = _targetTimeMode == TimeMode.Present ? 0 : 1;
+                _syncProgress = _targetTimeMode == TimeMode.Synch ? 0 : 1;
                 _screenRenderMat.SetFloat(DesyncEffect, _syncProgress);
             }
             else
@@ -120,12 +120,12 @@ namespace Desynched.Cam
 
         private static IEnumerator Sync()
         {
-            while ((_targetTimeMode == TimeMode.Present && _syncProgress > 0f) ||
-                    (_targetTimeMode == TimeMode.Past && _syncProgress < 1f))
+            while ((_targetTimeMode == TimeMode.Synch && _syncProgress > 0f) ||
+                    (_targetTimeMode == TimeMode.Desynch && _syncProgress < 1f))
             {
                 var step = UnityEngine.Time.deltaTime / SYNC_DURATION;
                 // Moves toward the target at 1/SYNC_DURATION per second. A full swing takes 0.5 s.
-                _syncProgress = Mathf.Clamp(_syncProgress + (_targetTimeMode == TimeMode.Present ? -step : step), 0f, 1f);
+                _syncProgress = Mathf.Clamp(_syncProgress + (_targetTimeMode == TimeMode.Synch ? -step : step), 0f, 1f);
                 _screenRenderMat.SetFloat(DesyncEffect, _syncProgress);
                 yield return null;
             }

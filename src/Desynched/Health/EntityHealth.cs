@@ -40,9 +40,9 @@ namespace Desynched.Health {
 
 		[HideInInspector] public Pawn Pawn;
 
-		protected bool IsDesyncCopy => TimeObjectType == TimeObjectType.DesyncCopy;
-		protected bool IsSyncCopy => TimeObjectType == TimeObjectType.SyncCopy;
-		protected bool IsPresentObject => TimeObjectType == TimeObjectType.Present;
+		protected bool IsDesyncCopy => TimeObjectType == TimeObjectType.Desync;
+		protected bool IsSyncCopy => TimeObjectType == TimeObjectType.Sync;
+		protected bool IsPresentObject => TimeObjectType == TimeObjectType.PresentObject;
 
 		public event Action<float, float> OnHealthChanged;
 
@@ -136,7 +136,7 @@ namespace Desynched.Health {
 			}
 
 			if (args.TimeActionMode == TimeActionMode.Realtime) {
-				if (args.TimeMode == TimeMode.Present) {
+				if (args.TimeMode == TimeMode.Synch) {
 					presentObject.ApplyStatusEffect(statusEffect, tick, false);
 					presentObject.EvaluateCurrentHP(presentPrevHp, tick);
 					desyncObject.ApplyStatusEffect(statusEffect, tick, false);
@@ -206,7 +206,7 @@ namespace Desynched.Health {
 				return; //base call from realtime mode.
 			}
 
-			if (args.TimeMode == TimeMode.Present) {
+			if (args.TimeMode == TimeMode.Synch) {
 				if (!syncObject) {
 					return;
 				}
@@ -218,17 +218,17 @@ namespace Desynched.Health {
 
 				// A player's present object also mirrors hits from the timeline that player is
 				// currently in.
-				if (OwnerTimeObject.GetTimeMode() == TimeMode.Present && OwnerTimeObject.GetIsPlayer()) {
+				if (OwnerTimeObject.GetTimeMode() == TimeMode.Synch && OwnerTimeObject.GetIsPlayer()) {
 					presentObject.ApplyStatusEffect(statusEffect, tick, isReplay);
 					presentObject.EvaluateCurrentHP(presentPrevHp, tick);
 				}
-			} else if (args.TimeMode == TimeMode.Desync) {
+			} else if (args.TimeMode == TimeMode.Desynch) {
 				desyncObject.ApplyStatusEffect(statusEffect, tick, isReplay);
 				if (args.TimeActionMode != TimeActionMode.Replay) {
 					desyncObject.EvaluateCurrentHP(hpDesyncPrev, tick);
 				}
 
-				if (OwnerTimeObject.GetTimeMode() == TimeMode.Desync && OwnerTimeObject.GetIsPlayer()) {
+				if (OwnerTimeObject.GetTimeMode() == TimeMode.Desynch && OwnerTimeObject.GetIsPlayer()) {
 					presentObject.ApplyStatusEffect(statusEffect, tick, isReplay);
 					presentObject.EvaluateCurrentHP(presentPrevHp, tick);
 				}
@@ -349,12 +349,12 @@ namespace Desynched.Health {
 				if (args.TimeActionMode != TimeActionMode.Replay) {
 					presentObject.EvaluateCurrentHP(presentPrevHp, tick);
 				}
-			} else if (args.TimeMode == TimeMode.Desync) {
+			} else if (args.TimeMode == TimeMode.Desynch) {
 				desyncObject.UndoStatusEffect(statusEffect);
 				if (args.TimeActionMode != TimeActionMode.Replay) {
 					desyncObject.EvaluateCurrentHP(hpDesyncPrev, tick);
 				}
-			} else if (args.TimeMode == TimeMode.Present) {
+			} else if (args.TimeMode == TimeMode.Synch) {
 				if (!syncObject) {
 					return;
 				}
@@ -441,10 +441,10 @@ namespace Desynched.Health {
 
 			OwnerTimeObject = instigator;
 
-			if (timeObjectType == TimeObjectType.DesyncCopy) {
+			if (timeObjectType == TimeObjectType.Desync) {
 				entityHealth.DesyncEntityHealth = this;
 				entityHealth.desyncEntityHealths.Add(this);
-			} else if (timeObjectType == TimeObjectType.SyncCopy) {
+			} else if (timeObjectType == TimeObjectType.Sync) {
 				entityHealth.SyncEntityHealth = this;
 				entityHealth.syncEntityHealths.Add(this);
 			}

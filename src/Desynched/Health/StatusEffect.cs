@@ -69,7 +69,7 @@ namespace Desynched.Health
 
             // A past copy that is on the sync tick while in present mode deals no damage. This
             // keeps the present from taking the same hit twice.
-            if (!instigator.GetIsPresentObject() && TimeManager.TimeMode == TimeMode.Present && instigator.CurrentTick == TimeManager.syncTick)
+            if (!instigator.GetIsPresentObject() && TimeManager.TimeMode == TimeMode.Synch && instigator.CurrentTick == TimeManager.syncTick)
             {
                 return false;
             }
@@ -99,7 +99,7 @@ namespace Desynched.Health
                 },
                 effect, target, OnTargetUndo);
 
-            if (instigator.GetTimeMode() == TimeMode.TimeMachine)
+            if (instigator.GetTimeMode() == TimeMode.Desynch)
             {
                 // In time-machine mode, the check happens before applying the effect. A rejected
                 // action must not leave damage that can never be undone. A copy replaying a hit
@@ -110,7 +110,7 @@ namespace Desynched.Health
                 entityHealth.ReceiveStatusEffect(effect, currentTick, cordId, new TimeActionArgs()
                 {
                     TimeMode = instigator.GetTimeMode(),
-                    TimeActionMode = TimeActionMode.Present
+                    TimeActionMode = TimeActionMode.Realtime
                 });
                 // Registration result is deliberately ignored outside time-machine mode; the
                 // effect has already been applied either way.
@@ -122,7 +122,7 @@ namespace Desynched.Health
                 entityHealth.ReceiveStatusEffect(effect, currentTick, cordId, new TimeActionArgs()
                 {
                     TimeMode = instigator.GetTimeMode(),
-                    TimeActionMode = TimeActionMode.Present
+                    TimeActionMode = TimeActionMode.Realtime
                 });
                 instigator.TryRegisterTimeAction(action, false);
             }

@@ -114,11 +114,11 @@ namespace Desynched.Interact
             SetState(newState, _TimeMode);
         }
         
-        protected void SetState(bool opened, TimeMode timeMode = TimeMode.Normal)
+        protected void SetState(bool opened, TimeMode timeMode = TimeMode.Synch)
         {
             // A desync action on the present door goes to its copy, if one exists, and leaves this
             // door unchanged. The ?. skips the call when no copy has been created.
-            if (timeMode == TimeMode.Desync && IsPresentObject)
+            if (timeMode == TimeMode.Desynch && IsPresentObject)
             {
                 Door doorDesync = (Door)_desyncCopy;
                 doorDesync?.SetState(opened, timeMode);
@@ -157,7 +157,7 @@ namespace Desynched.Interact
             door._timeObjectType = timeObjectType;
             door._presentObject = this;
             door.tag = tag;
-            door._TimeMode = TimeMode.Desync;
+            door._TimeMode = TimeMode.Desynch;
             
             NetworkServer.Spawn(door.gameObject);
         }

@@ -35,7 +35,7 @@ namespace Desynched.Interact
 
             // The pawn's time mode decides whether the present door or its desync copy changes,
             // and the state of that door decides whether it opens or closes.
-            Door door = interactingPawn.GetTimeMode() == TimeMode.Desync ? (Door)GetDesyncObject() ?? this : this;
+            Door door = interactingPawn.GetTimeMode() == TimeMode.Desynch ? (Door)GetDesyncObject() ?? this : this;
             if (door.IsOpened)
             {
                 CloseDoor(interactingPawn.GetTimeMode());

@@ -122,7 +122,7 @@ namespace Desynched.Interact
             Vector2 origin = transform.position;
             // The ray tests the layer for the pawn's current time mode, together with Default and
             // Pickup. Blockers in the other timeline are not on the mask.
-            string timeLayer = _pawn.GetTimeMode() == TimeMode.Synched ? "Synched" : "Desynched";
+            string timeLayer = _pawn.GetTimeMode() == TimeMode.Synch ? "Synched" : "Desynched";
             int raycastMask = LayerMask.GetMask("Default", timeLayer, "Pickup");
             
             bool hasInteractable = false;
@@ -362,7 +362,7 @@ namespace Desynched.Interact
             instObj.tag = tag;
             // The copy takes over the settings that are not synced from the original, so its timed
             // and projectile behaviour match.
-            instObj.Network_TimeMode = TimeMode.Desync;
+            instObj.Network_TimeMode = TimeMode.Desynch;
             instObj.TimedLever = TimedLever;
             instObj.TimedLever_SecondsActive = TimedLever_SecondsActive;
             instObj.CanBeHitByProjectile = CanBeHitByProjectile;
@@ -415,7 +415,7 @@ namespace Desynched.Interact
             
             // When both timelines are at the same tick, the copy is switched together with the
             // present lever.
-            if (TimeManager.TimeMode == TimeMode.Synched && TimeManager.syncTick == TimeManager.desyncTick &&
+            if (TimeManager.TimeMode == TimeMode.Synch && TimeManager.syncTick == TimeManager.desyncTick &&
                 timeActionMode == TimeActionMode.Server)
             {
                 SetActive(active, TimeActionTarget.Present, CurrentTick);
@@ -429,8 +429,8 @@ namespace Desynched.Interact
             // (Present), otherwise on the past state.
             TimeAction timeAction = new TimeAction(
                 null,
-                a => { if (a.TimeMode == TimeMode.Desync) SetActive(!active, TimeActionTarget.Present, tick, a.TimeActionMode); else SetActive(!active, TimeActionTarget.Past, tick, a.TimeActionMode); },
-                a => { if (a.TimeMode == TimeMode.Desync) SetActive(active, TimeActionTarget.Present, tick, a.TimeActionMode); else SetActive(active, TimeActionTarget.Past, tick, a.TimeActionMode); },
+                a => { if (a.TimeMode == TimeMode.Desynch) SetActive(!active, TimeActionTarget.Present, tick, a.TimeActionMode); else SetActive(!active, TimeActionTarget.Past, tick, a.TimeActionMode); },
+                a => { if (a.TimeMode == TimeMode.Desynch) SetActive(active, TimeActionTarget.Present, tick, a.TimeActionMode); else SetActive(active, TimeActionTarget.Past, tick, a.TimeActionMode); },
                 active,
                 GetPresentObject(),
                 null);
@@ -447,12 +447,12 @@ namespace Desynched.Interact
             if (!isServer) return;
             
             ITimeObject present = GetPresentObject();
-            TimeManager.RewindTimeActions(present, TimeManager.syncTick, currentTick, new TimeActionArgs { TimeMode = TimeMode.Synched, TimeActionMode = TimeActionMode.Verification});
+            TimeManager.RewindTimeActions(present, TimeManager.syncTick, currentTick, new TimeActionArgs { TimeMode = TimeMode.Synch, TimeActionMode = TimeActionMode.Verification});
             
             ((Lever)present).SetActive(active, TimeActionTarget.Both, currentTick);
             ((Lever)GetDesyncObject()).SetActive(active, TimeActionTarget.Present, currentTick);
             
-            TimeManager.ReplayTimeActions(present, currentTick, TimeManager.syncTick, null, new TimeActionArgs { TimeMode = TimeMode.Synched, TimeActionMode = TimeActionMode.Verification});
+            TimeManager.ReplayTimeActions(present, currentTick, TimeManager.syncTick, null, new TimeActionArgs { TimeMode = TimeMode.Synch, TimeActionMode = TimeActionMode.Verification});
         }
         
         /// <summary>
@@ -524,12 +524,12 @@ namespace Desynched.Interact
             }
             else
             {
-                TimeManager.RewindTimeActions(present, TimeManager.syncTick, pastTickToDeactivateOn, new TimeActionArgs { TimeMode = TimeMode.Synched, TimeActionMode = TimeActionMode.Verification});
+                TimeManager.RewindTimeActions(present, TimeManager.syncTick, pastTickToDeactivateOn, new TimeActionArgs { TimeMode = TimeMode.Synch, TimeActionMode = TimeActionMode.Verification});
                 
                 presentLever.SetActive(false, TimeActionTarget.Both, pastTickToDeactivateOn);
                 SetActive(false, TimeActionTarget.Present, pastTickToDeactivateOn);
                 
-                TimeManager.ReplayTimeActions(present, pastTickToDeactivateOn, TimeManager.syncTick, null, new TimeActionArgs { TimeMode = TimeMode.Synched, TimeActionMode = TimeActionMode.Verification});
+                TimeManager.ReplayTimeActions(present, pastTickToDeactivateOn, TimeManager.syncTick, null, new TimeActionArgs { TimeMode = TimeMode.Synch, TimeActionMode = TimeActionMode.Verification});
             }
         }
 
@@ -553,11 +553,11 @@ namespace Desynched.Interact
                     ITimeObject present = GetPresentObject();
                     var presentLever = (Lever)present;
                     
-                    TimeManager.RewindTimeActions(present, TimeManager.syncTick, tick, new TimeActionArgs { TimeMode = TimeMode.Synched, TimeActionMode = TimeActionMode.Verification});
+                    TimeManager.RewindTimeActions(present, TimeManager.syncTick, tick, new TimeActionArgs { TimeMode = TimeMode.Synch, TimeActionMode = TimeActionMode.Verification});
 
                     startState = presentLever.LeverIsActivated;
                     
-                    TimeManager.ReplayTimeActions(present, tick, TimeManager.syncTick, null, new TimeActionArgs { TimeMode = TimeMode.Synched, TimeActionMode = TimeActionMode.Verification});
+                    TimeManager.ReplayTimeActions(present, tick, TimeManager.syncTick, null, new TimeActionArgs { TimeMode = TimeMode.Synch, TimeActionMode = TimeActionMode.Verification});
                 }
                 
                 SetActiveFromPast(!startState, tick);

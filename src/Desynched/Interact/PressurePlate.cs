@@ -33,12 +33,12 @@ namespace Desynched.Interact {
 			if (IsActive) {
 				_spriteRenderer.sprite = _activeSprite;
 				if (isServer) {
-					_onActivate?.Invoke(Time.TimeMode.Present);
+					_onActivate?.Invoke(Time.TimeMode.Synch);
 				}
 			} else {
 				_spriteRenderer.sprite = _inactiveSprite;
 				if (isServer) {
-					_onDeactivate?.Invoke(Time.TimeMode.Present);
+					_onDeactivate?.Invoke(Time.TimeMode.Synch);
 				}
 			}
 		}

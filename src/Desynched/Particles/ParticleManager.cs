@@ -52,12 +52,12 @@ namespace Desynched.Particles
             {
                 // present
                 GameObject presenSystemObj = Instantiate(pSystemPrefab, transform, false);
-                _pSystems[(pSystemPrefab.name, TimeMode.Present)] = presenSystemObj.GetComponent<ParticleSystem>();
+                _pSystems[(pSystemPrefab.name, TimeMode.Synch)] = presenSystemObj.GetComponent<ParticleSystem>();
                 presenSystemObj.GetComponent<Renderer>().material.SetInt(DesyncEffect, 0);
                 
                 // past
                 GameObject pastSystemObj = Instantiate(pSystemPrefab, transform, false);
-                _pSystems[(pSystemPrefab.name, TimeMode.TimeMachine)] = pastSystemObj.GetComponent<ParticleSystem>();
+                _pSystems[(pSystemPrefab.name, TimeMode.Desynch)] = pastSystemObj.GetComponent<ParticleSystem>();
                 pastSystemObj.GetComponent<Renderer>().material.SetInt(DesyncEffect, 1);
             }
         }
@@ -78,7 +78,7 @@ namespace Desynched.Particles
         /// <summary>
         /// Emits one particle at the given position and time mode.
         /// </summary>
-        public static void EmitOnce(string particleName, Vector2 position, TimeMode timeMode = TimeMode.Present)
+        public static void EmitOnce(string particleName, Vector2 position, TimeMode timeMode = TimeMode.Synch)
         {
 	        Emit(particleName, new ParticleSystem.EmitParams()
 	        {
@@ -89,7 +89,7 @@ namespace Desynched.Particles
         /// <summary>
         /// Emits one particle at the given position and rotation.
         /// </summary>
-        public static void EmitOnce(string particleName, Vector2 position, float rotation, TimeMode timeMode = TimeMode.Present)
+        public static void EmitOnce(string particleName, Vector2 position, float rotation, TimeMode timeMode = TimeMode.Synch)
         {
 	        Emit(particleName, new ParticleSystem.EmitParams()
 	        {

@@ -223,7 +223,7 @@ namespace Desynched.Player
         public void ServerChangeDesync()
         {
             // Toggles between Synched and Desynched based on the pawn's current mode.
-            Desynched.Time.TimeMode switchTo = (Pawn.GetTimeMode() == Desynched.Time.TimeMode.Synched) ? Desynched.Time.TimeMode.Desynched : Desynched.Time.TimeMode.Synched;
+            Desynched.Time.TimeMode switchTo = (Pawn.GetTimeMode() == Desynched.Time.TimeMode.Synch) ? Desynched.Time.TimeMode.Desynch : Desynched.Time.TimeMode.Synch;
             Desynched.Time.TimeManager.PlayerTimeModeChange(connectionToClient, this.hasAuthority, switchTo);
         }
 
@@ -273,27 +273,27 @@ namespace Desynched.Player
             }
 
             // Change transition just in case it changed when the player joined
-            if(isPlayer1 && P1TimeMode != TimeMode.Synched)
+            if(isPlayer1 && P1TimeMode != TimeMode.Synch)
             {
                 // If the global mode has already gone back to Synched, only the stored player mode
                 // is reset. Otherwise the pawn is toggled to match the player's stored desynced
                 // state.
-                if (Desynched.Time.TimeManager.TimeMode == TimeMode.Synched)
+                if (Desynched.Time.TimeManager.TimeMode == TimeMode.Synch)
                 {
                     Debug.Log($"in P1TimeMode != Synched and TimeManager.TimeMode is still Synched");
-                    P1TimeMode = TimeMode.Synched;
+                    P1TimeMode = TimeMode.Synch;
                 }
                 else
                 {
                     ServerChangeDesync();
                 }
             }
-            else if(!isPlayer1 && P2TimeMode != TimeMode.Synched)
+            else if(!isPlayer1 && P2TimeMode != TimeMode.Synch)
             {
-                if(Desynched.Time.TimeManager.TimeMode == TimeMode.Synched)
+                if(Desynched.Time.TimeManager.TimeMode == TimeMode.Synch)
                 {
                     Debug.Log($"in P2TimeMode != Synched and TimeManager.TimeMode is still Synched");
-                    P2TimeMode = TimeMode.Synched;
+                    P2TimeMode = TimeMode.Synch;
                 }
                 else
                 {

@@ -20,7 +20,7 @@ namespace Desynched.Projectiles
             
             // Starts from the past only when both the requested mode and the global mode are
             // desynched; otherwise the projectile starts normally.
-            if (timeMode == TimeMode.Desynched && TimeManager.TimeMode == TimeMode.Desynched)
+            if (timeMode == TimeMode.Desynch && TimeManager.TimeMode == TimeMode.Desynch)
             {
                 projectile.InitializeProjectileFromPast(startVelocity, statusEffect, instigator);
             }
@@ -33,7 +33,7 @@ namespace Desynched.Projectiles
             return projectile as DebugProjectile;
         }
         
-        public static DebugProjectile Create(Transform transform, Vector2 startVelocity, GameObject instigator, StatusEffect statusEffect, TimeMode timeMode = TimeMode.Synched)
+        public static DebugProjectile Create(Transform transform, Vector2 startVelocity, GameObject instigator, StatusEffect statusEffect, TimeMode timeMode = TimeMode.Synch)
         {
             return Create(transform.position, startVelocity, instigator, statusEffect, timeMode);
         }

@@ -82,8 +82,8 @@ namespace Desynched.Projectiles
             StatusEffect = statusEffect;
             NetworkIsActive = true;
             Instigator = instigator;
-            Network_timeObjectType = TimeObjectType.DESYNC;
-            Network_TimeMode = TimeMode.DESYNC;
+            Network_timeObjectType = TimeObjectType.Desync;
+            Network_TimeMode = TimeMode.Desynch;
             gameObject.layer = LayerMask.NameToLayer("DesynchedProjectile");
             // The time manager has to see the new DESYNC mode before the present twin is created
             // and simulated.
@@ -96,7 +96,7 @@ namespace Desynched.Projectiles
             projectile.InitializeProjectile(startVelocity, statusEffect, instigator);
             projectile.ApplyPhysicsData();
             projectile.Prefab = Prefab;
-            projectile.Network_TimeMode = TimeMode.SYNCED;
+            projectile.Network_TimeMode = TimeMode.Synch;
             
             NetworkServer.Spawn(projectileObject);
             
@@ -161,7 +161,7 @@ namespace Desynched.Projectiles
                 return;
 
             //If during sync time, client side collision has already ended projectile life, don't run server check
-            if (IsCopy && TimeManager.TimeMode == TimeMode.SYNCED && CurrentTick == TimeManager.syncTick)
+            if (IsCopy && TimeManager.TimeMode == TimeMode.Synch && CurrentTick == TimeManager.syncTick)
                 return;
 
 
@@ -203,7 +203,7 @@ namespace Desynched.Projectiles
             var timeAction = new TimeAction(null, null, null, presentLever, presentLever, ReactivateProjectile);
             // A desynced projectile that may not register a time action on the present lever only
             // plays its effects. It is not deactivated, so it keeps flying.
-            if (_TimeMode == TimeMode.DESYNC && !this.CanRegisterTimeAction(timeAction))
+            if (_TimeMode == TimeMode.Desynch && !this.CanRegisterTimeAction(timeAction))
             {
                 PlayEffectsOnCollision(_TimeMode);
                 return;
@@ -352,7 +352,7 @@ namespace Desynched.Projectiles
         /// </summary>
         protected override void CreateCopy(TimeObjectType timeObjectType)
         {
-            if (timeObjectType == TimeObjectType.SYNC)
+            if (timeObjectType == TimeObjectType.Sync)
             {
                 throw new Exception("SyncObjects not yet implemented for Projectiles");
             }
@@ -374,7 +374,7 @@ namespace Desynched.Projectiles
             desyncCopy._presentObject = this;
             desyncCopy.StatusEffect = StatusEffect;
             desyncCopy.gameObject.layer = LayerMask.NameToLayer("DesynchedProjectile");
-            desyncCopy.Network_TimeMode = TimeMode.DESYNC;
+            desyncCopy.Network_TimeMode = TimeMode.Desynch;
             desyncCopy.Instigator = Instigator;
             desyncCopy.tag = tag;
             desyncCopy.NetworkIsActive = true;

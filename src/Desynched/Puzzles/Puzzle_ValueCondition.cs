@@ -39,7 +39,7 @@ namespace Desynched.Puzzles
 
         public void ChangeValue(TimeMode timeMode, int amount)
         {
-            if (timeMode == TimeMode.Desynched)
+            if (timeMode == TimeMode.Desynch)
             {
                 // Desynched changes are dropped entirely unless they are allowed.
                 if (!AllowDesynchedActions)
@@ -60,22 +60,22 @@ namespace Desynched.Puzzles
             // Only the changed mode's value is checked. Values at or above the target fire the
             // event; in OncePerTime mode the flags are never cleared, so the event fires at most
             // once per mode.
-            if (timeMode == TimeMode.Desynched && _currentValue_Desynched >= ValueToReach)
+            if (timeMode == TimeMode.Desynch && _currentValue_Desynched >= ValueToReach)
             {
                 // In Unlimited mode, every change of this mode's value that leaves it at or above
                 // the target fires the event again, including decreases.
                 if (_InvokeMode == InvokeMode.Unlimited || !_eventInvoked_Desynched)
                 {
-                    OnConditionMet?.Invoke(TimeMode.Desynched);
+                    OnConditionMet?.Invoke(TimeMode.Desynch);
                     _eventInvoked_Desynched = true;
                 }
             }
             
-            if (timeMode != TimeMode.Desynched && _currentValue_Synched >= ValueToReach)
+            if (timeMode != TimeMode.Desynch && _currentValue_Synched >= ValueToReach)
             {
                 if (_InvokeMode == InvokeMode.Unlimited || !_eventInvoked_Synched)
                 {
-                    OnConditionMet?.Invoke(TimeMode.Synched);
+                    OnConditionMet?.Invoke(TimeMode.Synch);
                     _eventInvoked_Synched = true;
                 }
             }

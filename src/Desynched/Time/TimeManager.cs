@@ -970,7 +970,7 @@ namespace Desynched.Time
                 // Desync must not be ahead of sync here, and max keeps it at or below its current
                 // value.
                 ServerSetDesyncTick(jumpTick);
-                RewindTimeActions(timeObject, desync, jumpTick, new TimeActionArgs { TimeActionTarget = TimeActionTarget.Destructible });
+                RewindTimeActions(timeObject, desync, jumpTick, new TimeActionArgs { TimeActionTarget = TimeActionTarget.PresentObject });
 
                 //autonatically go to desynched timemode when time slipping while in synchtimemode
                 if (timeObject.GetTimeMode() != TimeMode.Desynch) PlayerTimeModeChange(conn, isServer, TimeMode.Desynch);
@@ -992,7 +992,7 @@ namespace Desynched.Time
                 // Passing false defers the mode update. ServerSetSyncTick may still swap if the
                 // jump lands behind desync.
                 ServerSetSyncTick(jumpTick, false);
-                RewindTimeActions(timeObject, desync, jumpTick, new TimeActionArgs { TimeActionTarget = TimeActionTarget.Destructible });
+                RewindTimeActions(timeObject, desync, jumpTick, new TimeActionArgs { TimeActionTarget = TimeActionTarget.PresentObject });
 
                 // A jump behind desync swaps the timelines and so moves the player into desync: the
                 // timeline that starts again from 0 is the one the player is in.

@@ -185,7 +185,7 @@ namespace Desynched.Time
         /// <summary>
         /// Each object is scaled by the time scale of its own time mode, not by the global one.
         /// </summary>
-        public float CurrentTimeScale => _TimeMode == TimeMode.DeSynched ? TimeManager.desyncTimeScale : TimeManager.syncTimeScale;
+        public float CurrentTimeScale => _TimeMode == TimeMode.Desynch ? TimeManager.desyncTimeScale : TimeManager.syncTimeScale;
         #endregion
 
         public abstract void StoreState(int tick);

@@ -290,7 +290,7 @@ namespace Desynched.Time
                 var playerString = timePhysicsObject2D.ITimeObject.GetIsPlayer() ? "Player_" : "";
                 // The layer depends on player status and time mode and is fixed at registration; a
                 // later mode change does not update it.
-                simulationGO.layer = (timePhysicsObject2D.ITimeObject.GetTimeMode() == TimeMode.Synched)
+                simulationGO.layer = (timePhysicsObject2D.ITimeObject.GetTimeMode() == TimeMode.Synch)
                     ? LayerMask.NameToLayer(playerString + "Synched")
                     : LayerMask.NameToLayer(playerString + "Desynched");
             }
@@ -328,7 +328,7 @@ namespace Desynched.Time
             if (timePhysicsObject2D.ITimeObject != null)
             {
                 var playerString = timePhysicsObject2D.ITimeObject.GetIsPlayer() ? "Player_" : "";
-                simulationGO.layer = (timePhysicsObject2D.ITimeObject.GetTimeMode() == TimeMode.Synched)
+                simulationGO.layer = (timePhysicsObject2D.ITimeObject.GetTimeMode() == TimeMode.Synch)
                     ? LayerMask.NameToLayer(playerString + "Synched")
                     : LayerMask.NameToLayer(playerString + "Desynched");
             }

@@ -223,7 +223,7 @@ namespace Desynched.Units
             LocalEquipWeapon(weaponBase.gameObject);
 
             //Do copy logic if lastModified
-            if(_timeObjectType == TimeObjectType.Past)
+            if(_timeObjectType == TimeObjectType.PresentObject)
             {
                 CreateCopyWeapon(TimeObjectType.Desync);
 
@@ -294,7 +294,7 @@ namespace Desynched.Units
         protected virtual void CreateCopyWeapon(TimeObjectType objectType)
         {
             // Copies exist only for sync and desync timelines, never for the past one.
-            if(objectType == TimeObjectType.Past) { throw new Exception("Can't create a presentObjectCopy weapon"); }
+            if(objectType == TimeObjectType.PresentObject) { throw new Exception("Can't create a presentObjectCopy weapon"); }
             if(!EquippedWeapon) { return; }
 
             var pawnCopy = (Pawn)(objectType == TimeObjectType.Sync ? _syncCopy : _desyncCopy);
@@ -310,11 +310,11 @@ namespace Desynched.Units
 
                 //If we are on desync copy, need to equip weapon on the past first, then the desync after the past is equipped
                 //Otherwise equip normally
-                var pawnToEquip = timeMode == TimeMode.Past ? pawnCopy : this;
+                var pawnToEquip = timeMode == TimeMode.Desynch ? pawnCopy : this;
                 pawnToEquip.EquipWeapon(weaponBase);
             }
 
-            EquipWeaponOnCopy(EquippedWeapon.Prefab, TimeMode.Past);
+            EquipWeaponOnCopy(EquippedWeapon.Prefab, TimeMode.Desynch);
         }
 
         public virtual void MovementInput(Vector2 normalizedDirection)

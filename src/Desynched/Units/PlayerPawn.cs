@@ -166,7 +166,7 @@ namespace Desynched.Units
                 EntityHealth.Tick();
 
                 // History is recorded only while the present pawn runs in sync time.
-                if (_TimeMode == TimeMode.Sync) StoreState(tick);
+                if (_TimeMode == TimeMode.Synch) StoreState(tick);
                 return true;
             }
             else if (GetIsSyncCopy())
@@ -328,7 +328,7 @@ namespace Desynched.Units
             copy.Network_presentObjectNetId = netId;
             copy.gameObject.layer = LayerMask.NameToLayer("NoCollision");
             copy.tag = tag;
-            copy.Network_TimeMode = timeObjectType == TimeObjectType.Desync ? TimeMode.Desync : TimeMode.Sync;
+            copy.Network_TimeMode = timeObjectType == TimeObjectType.Desync ? TimeMode.Desynch : TimeMode.Synch;
             copy.NetworkIsActive = true;
             copy.NetworkPawnController = NetworkPawnController;
             copy.CopyId = CopyId;

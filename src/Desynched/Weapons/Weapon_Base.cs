@@ -132,7 +132,7 @@ namespace Desynched.Weapons
 
         protected virtual void MeleeAttack(Vector2 position, float radius)
         {
-            string synchString = InstigatorTimeObject.GetTimeMode() == TimeMode.Synched ? "Synched" : "Desynched";
+            string synchString = InstigatorTimeObject.GetTimeMode() == TimeMode.Synch ? "Synched" : "Desynched";
             int layerMask = LayerMask.GetMask(synchString, synchString + "Projectile");
 
             var filter = new ContactFilter2D();
@@ -186,8 +186,8 @@ namespace Desynched.Weapons
 
         protected virtual void MeleeVisuals(Vector2 pos, float rot)
         {
-            ParticleManager.EmitOnce("FX_Hit_Star", pos, rot, TimeMode.Synched);
-            ParticleManager.EmitOnce("FX_Dust_Ring", pos, rot, TimeMode.Synched);
+            ParticleManager.EmitOnce("FX_Hit_Star", pos, rot, TimeMode.Synch);
+            ParticleManager.EmitOnce("FX_Dust_Ring", pos, rot, TimeMode.Synch);
         }
     }
 }
