@@ -187,10 +187,10 @@ namespace Desynched.Time
 
             // Each flag is true when that player or its pawn is missing. In that case the player's
             // difference is reported as 0.
-            bool localPlayercontrExists = PlayerController.LocalPlayerContr == null || PlayerController.LocalPlayerContr.PawnTimeObject == null;
-            bool remotePlayerContrExists = PlayerController.RemotePlayerContr == null || PlayerController.RemotePlayerContr.PawnTimeObject == null;
+            bool localPlayerMissing = PlayerController.LocalPlayerContr == null || PlayerController.LocalPlayerContr.PawnTimeObject == null;
+            bool remotePlayerMissing = PlayerController.RemotePlayerContr == null || PlayerController.RemotePlayerContr.PawnTimeObject == null;
 
-            if (!localPlayercontrExists)
+            if (!localPlayerMissing)
             {
                 TimeMode p1timeMode = PlayerController.LocalPlayerContr.PawnTimeObject.GetTimeMode();
                 // A player's difference is measured from the reference tick to the timeline the
@@ -204,7 +204,7 @@ namespace Desynched.Time
                 _player1TimeDifference = 0;
             }
 
-            if (!remotePlayerContrExists)
+            if (!remotePlayerMissing)
             {
                 TimeMode p2timeMode = PlayerController.RemotePlayerContr.PawnTimeObject.GetTimeMode();
                 float p2diff = _referenceTick - (p2timeMode == TimeMode.Synch ? syncTick : desyncTick);
