@@ -1100,10 +1100,10 @@ namespace Desynched.Time
                     // Rejects a duplicate when the same instigator already has an action within 3
                     // ticks with an equal context, or with both contexts null. An action at tick
                     // 100 blocks ticks 97 to 103.
-                    bool sufficientINSTIGATORTickDifference = Mathf.Abs(instigatorTimeAction.Tick- timeAction.Tick) <= TIMEACTION_TICK_TOLERANCE;
+                    bool withinTickTolerance = Mathf.Abs(instigatorTimeAction.Tick- timeAction.Tick) <= TIMEACTION_TICK_TOLERANCE;
                     bool contextMatches = (instigatorTimeAction.Context != null && instigatorTimeAction.Context.Equals(timeAction.Context))
                         || (instigatorTimeAction.Context == null && timeAction.Context == null);
-                    if (sufficientINSTIGATORTickDifference && contextMatches) return false;
+                    if (withinTickTolerance && contextMatches) return false;
                 }
             }
 
