@@ -737,10 +737,10 @@ namespace Desynched.Time
                 // The step is proportional to the remaining distance, so the scale approaches the
                 // target exponentially rather than overshooting. It starts from 0 after a jump.
                 float intensity = timeScaleTarget - timeScale;
-                float diff2 = UnityEngine.Time.deltaTime * I.DesyncSpeed * resyncSpeed * intensity;
+                float step = UnityEngine.Time.deltaTime * I.DesyncSpeed * resyncSpeed * intensity;
                 // At most diff + 1 ticks in the next step, so the timeline lands on the reference
                 // tick instead of stepping past it.
-                timeScale = Mathf.Clamp(timeScale + diff2, 0f, Mathf.Min(3f, diff + 1));
+                timeScale = Mathf.Clamp(timeScale + step, 0f, Mathf.Min(3f, diff + 1));
             }
         }
 
