@@ -856,13 +856,13 @@ namespace Desynched.Time
                         return;
                     }
 
-                    bool visible1 = localTimeMode == TimeMode.Desynch && playerPawn.GetIsDesyncCopy() || (localTimeMode == TimeMode.Synch) == playerPawn.GetIsSyncCopy();
+                    bool copyVisible = localTimeMode == TimeMode.Desynch && playerPawn.GetIsDesyncCopy() || (localTimeMode == TimeMode.Synch) == playerPawn.GetIsSyncCopy();
 
-                    tObj.SetClientVisible(visible1); //regardless of having a collider, we disable the object
+                    tObj.SetClientVisible(copyVisible); //regardless of having a collider, we disable the object
                     ((MonoBehaviour)tObj).gameObject.layer = layer;
                     tObj.OnLayerChanged?.Invoke(layer);
 
-                    playerPawn.ChangeVisuals(visible1);
+                    playerPawn.ChangeVisuals(copyVisible);
 
                 }
             }
