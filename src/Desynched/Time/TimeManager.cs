@@ -740,7 +740,7 @@ namespace Desynched.Time
                 float step = UnityEngine.Time.deltaTime * I.DesyncSpeed * resyncSpeed * intensity;
                 // At most diff + 1 ticks in the next step, so the timeline lands on the reference
                 // tick instead of stepping past it.
-                timeScale = Mathf.Clamp(timeScale + step, 0f, Mathf.Min(3f, diff + 1));
+                timeScale = Mathf.Clamp(timeScale + step, 0f, Mathf.Min(TIMESCALE_MAX_SPEED, diff + 1));
             }
         }
 
