@@ -204,15 +204,15 @@ namespace Desynched.Time
                     // where it was and cannot be hit.
                     if (dso.TimePhysicsObject2D.TPORefData.pTimeStatesDict[tick].simulated)
                     {
-                        var state = dso.TimePhysicsObject2D.TPORefData.pTimeStatesDict[tick].position;
-                        dso.SimulatedTransform.position = state;
+                        var position = dso.TimePhysicsObject2D.TPORefData.pTimeStatesDict[tick].position;
+                        dso.SimulatedTransform.position = position;
                         
                         
                         // Circle-against-circle test on squared distance, which avoids a square
                         // root. Example: radii 0.5 and 0.3 give a hit when sqrMagnitude <= 0.64.
-                        var q = (Vector2)cachedPosition - (state + dso.ScuffedSimCollider.offset);
+                        var delta = (Vector2)cachedPosition - (position + dso.ScuffedSimCollider.offset);
                         var sumRad = _simulationObjectRadius + dso.ScuffedSimCollider.radius;
-                        if (q.sqrMagnitude <= sumRad * sumRad)
+                        if (delta.sqrMagnitude <= sumRad * sumRad)
                         {
                             HandleCollision(dso.GameObject);
                         }
