@@ -248,7 +248,7 @@ namespace Desynched.Player
 
                 Pawn.PawnController = this;
                 Pawn.Prefab = prefab;
-                PawnTimeObject = Pawn as ITimeObject;
+                PawnTimeObject = Pawn;
                 Pawn.IsActive = true;
 
                 playerPawn.IsPlayer1 = isPlayer1;
@@ -382,7 +382,7 @@ namespace Desynched.Player
             Pawn = newRef.GetComponent<Units.Pawn>();
             PlayerManager.RegisterPlayerPawn(this, Pawn as Units.PlayerPawn);
             PawnNetID = Pawn.netId;
-            PawnTimeObject = Pawn as ITimeObject;
+            PawnTimeObject = Pawn;
 
             // The camera follow, recoil hooks and scene-load completion apply only to the owning
             // client.

@@ -256,7 +256,7 @@ namespace Desynched.Units
             EquippedWeapon = weaponBase;
 
             weaponBase.Instigator = this;
-            weaponBase.InstigatorTimeObject = this as ITimeObject;
+            weaponBase.InstigatorTimeObject = this;
             
             //set as parent, idc about position because it's fast
             weaponBase.transform.SetParent(WeaponPivot, false);

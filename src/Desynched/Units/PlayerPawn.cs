@@ -79,7 +79,7 @@ namespace Desynched.Units
 
             // The present pawn stores the copy's netId so clients can find the copy they have
             // authority over.
-            if (_presentObject as PlayerPawn is PlayerPawn playerPawn) //Set Copy NetId on Present Pawn for Authority Access
+            if (_presentObject is PlayerPawn playerPawn) //Set Copy NetId on Present Pawn for Authority Access
             {
                 if (GetIsSyncCopy()) playerPawn.Network_syncCopyNetId = netId;
                 else if (GetIsDesyncCopy()) playerPawn.Network_desyncCopyNetId = netId;
@@ -368,7 +368,7 @@ namespace Desynched.Units
                 {
                     foreach (ITimeObject copy in _desyncCopies)
                     {
-                        if (copy as MonoBehaviour is MonoBehaviour monoBehaviour && monoBehaviour.gameObject != null)
+                        if (copy is MonoBehaviour monoBehaviour && monoBehaviour.gameObject != null)
                             NetworkServer.Destroy(monoBehaviour.gameObject);
                     }
                 }
@@ -377,7 +377,7 @@ namespace Desynched.Units
                 {
                     foreach (ITimeObject copy in _syncCopies)
                     {
-                        if (copy as MonoBehaviour is MonoBehaviour monoBehaviour && monoBehaviour.gameObject != null)
+                        if (copy is MonoBehaviour monoBehaviour && monoBehaviour.gameObject != null)
                             NetworkServer.Destroy(monoBehaviour.gameObject);
                     }
                 }
