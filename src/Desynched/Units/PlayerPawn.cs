@@ -299,9 +299,9 @@ namespace Desynched.Units
 
         protected override void CreateCopy(TimeObjectType timeObjectType)
         {
-            Transform golTransform = transform;
+            Transform pawnTransform = transform;
 
-            PlayerPawn copy = Instantiate(Prefab, golTransform.position, golTransform.rotation).GetComponent<PlayerPawn>();
+            PlayerPawn copy = Instantiate(Prefab, pawnTransform.position, pawnTransform.rotation).GetComponent<PlayerPawn>();
 
             if (timeObjectType == TimeObjectType.Desync)
             {
