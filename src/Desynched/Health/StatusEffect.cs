@@ -77,25 +77,25 @@ namespace Desynched.Health
             // The action is keyed to the present object and its copy id, so undo and redo hit the
             // same copy. A copy id of -1 means no copy exists, which throws.
             var target = entityHealth.GetComponent<ITimeObject>()?.GetPresentObject();
-            int cordId = target.GetCopyId();
+            int copyId = target.GetCopyId();
             // Captured once so every replay of the action uses the tick of the original hit, not
             // the tick at replay time.
             int currentTick = instigator.CurrentTick;
-            if (cordId == -1)
+            if (copyId == -1)
                 throw new Exception( "No desync copy exists" );
             
             TimeAction action = new TimeAction(
                 args =>
                 {
-                    entityHealth?.ReverseStatusEffect(effect, currentTick, cordId, args);
+                    entityHealth?.ReverseStatusEffect(effect, currentTick, copyId, args);
                 },
                 args =>
                 {
-                    entityHealth?.ReverseStatusEffect(effect, currentTick, cordId, args);
+                    entityHealth?.ReverseStatusEffect(effect, currentTick, copyId, args);
                 },
                 args =>
                 {
-                    entityHealth?.ReceiveStatusEffect(effect, currentTick, cordId, args);
+                    entityHealth?.ReceiveStatusEffect(effect, currentTick, copyId, args);
                 },
                 effect, target, OnTargetUndo);
 
@@ -107,7 +107,7 @@ namespace Desynched.Health
                 if (!instigator.CanRegisterTimeAction(action) || !TimeManager.CanRegisterTimeAction(instigator.GetPresentObject(), action))
                     return false;
                 
-                entityHealth.ReceiveStatusEffect(effect, currentTick, cordId, new TimeActionArgs()
+                entityHealth.ReceiveStatusEffect(effect, currentTick, copyId, new TimeActionArgs()
                 {
                     TimeMode = instigator.GetTimeMode(),
                     TimeActionMode = TimeActionMode.Realtime
@@ -119,7 +119,7 @@ namespace Desynched.Health
             }
             else
             {
-                entityHealth.ReceiveStatusEffect(effect, currentTick, cordId, new TimeActionArgs()
+                entityHealth.ReceiveStatusEffect(effect, currentTick, copyId, new TimeActionArgs()
                 {
                     TimeMode = instigator.GetTimeMode(),
                     TimeActionMode = TimeActionMode.Realtime
