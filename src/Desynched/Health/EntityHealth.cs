@@ -175,7 +175,7 @@ namespace Desynched.Health {
 						presentPrevHp = presentObject.currentHealth;
 					}
 
-					var triggeredDeath =
+					var stillAlive =
 						presentObject.ApplyStatusEffect(statusEffect, tick, false);
 					// The desync copy only takes hits that happen exactly on the desync tick.
 					if (tick == TimeManager.desyncTick) {
@@ -183,7 +183,7 @@ namespace Desynched.Health {
 						desyncObject.EvaluateCurrentHP(hpDesyncPrev, tick);
 					}
 
-					if (!triggeredDeath) {
+					if (!stillAlive) {
 						presentObject.EvaluateCurrentHP(presentPrevHp, tick);
 					} else {
 						//replay timeline until present or until we're at health again, since there may have been up-ticks in health
@@ -238,8 +238,8 @@ namespace Desynched.Health {
 		}
 
 		/// <summary>
-		/// Returns true while health stays above zero, even though the caller names the result
-		/// triggeredDeath. Replays ignore invulnerability and do not grant new invulnerability.
+		/// Returns true while health stays above zero. Replays ignore invulnerability and do not
+		/// grant new invulnerability.
 		/// </summary>
 		protected bool ApplyStatusEffect(StatusEffect statusEffect, int tick, bool isReplay) {
 			//Apply
