@@ -183,8 +183,8 @@ namespace Desynched.Weapons
             Vector3 axisVertPlane = Vector3.Cross(a, Vector3.forward);
             var rot = Quaternion.LookRotation(Vector3.forward, IsFlipped ? -axisVertPlane : axisVertPlane);
 
-            var angleUnflipped = Mathf.Atan2(aimDirection.y, aimDirection.x) * 57.295780181884766f;
-            var angleFlipped = Mathf.Atan2(-aimDirection.y, -aimDirection.x) * 57.295780181884766f;
+            var angleUnflipped = Mathf.Atan2(aimDirection.y, aimDirection.x) * Mathf.Rad2Deg;
+            var angleFlipped = Mathf.Atan2(-aimDirection.y, -aimDirection.x) * Mathf.Rad2Deg;
             
             var targetRotation = IsFlipped ? Quaternion.AngleAxis(angleFlipped, Vector3.forward) : Quaternion.AngleAxis(angleUnflipped, Vector3.forward);
             var lerpFactor = Mathf.Clamp01(b - 2);
