@@ -178,16 +178,16 @@ namespace Desynched.Weapons
 
         public Quaternion GetTargetHandleRotation(Vector2 aimDirection, Vector2 aimPoint)
         {
-            Vector2 a = Muzzle.position - (Vector3)aimPoint;
-            float b = ((Vector2)transform.position - aimPoint).magnitude;
-            Vector3 axisVertPlane = Vector3.Cross(a, Vector3.forward);
+            Vector2 aimPointToMuzzle = Muzzle.position - (Vector3)aimPoint;
+            float aimDistance = ((Vector2)transform.position - aimPoint).magnitude;
+            Vector3 axisVertPlane = Vector3.Cross(aimPointToMuzzle, Vector3.forward);
             var rot = Quaternion.LookRotation(Vector3.forward, IsFlipped ? -axisVertPlane : axisVertPlane);
 
             var angleUnflipped = Mathf.Atan2(aimDirection.y, aimDirection.x) * Mathf.Rad2Deg;
             var angleFlipped = Mathf.Atan2(-aimDirection.y, -aimDirection.x) * Mathf.Rad2Deg;
             
             var targetRotation = IsFlipped ? Quaternion.AngleAxis(angleFlipped, Vector3.forward) : Quaternion.AngleAxis(angleUnflipped, Vector3.forward);
-            var lerpFactor = Mathf.Clamp01(b - 2);
+            var lerpFactor = Mathf.Clamp01(aimDistance - 2);
             return Quaternion.Lerp(targetRotation, rot, lerpFactor);
         }
 
