@@ -13,9 +13,7 @@ namespace Desynched.Tools
         {
             // Loads every asset of any type under a Resources folder named NetworkPrefabs; if none
             // exist, the array is empty.
-            Object[] prefabs = Resources.LoadAll("NetworkPrefabs");
-
-            return prefabs;
+            return Resources.LoadAll("NetworkPrefabs");
         }
     }
 }
