@@ -343,18 +343,18 @@ namespace Desynched.Network
         /// <param name="conn"></param>
         public override void OnServerAddPlayer(NetworkConnection conn)
         {
-            // 1) Spawn the PlayerController prefab
+            // Spawn the PlayerController prefab
             GameObject playerGO = Instantiate(playerPrefab);
             var playerController = playerGO.GetComponent<PlayerController>();
 
-            // 2) Figure out host vs. client
+            // Figure out host vs. client
             bool isHost = (numPlayers == 0);
             string role = isHost ? "host" : "client";
 
-            // 3) Name before spawning
+            // Name before spawning
             playerGO.name = $"Player{numPlayers + 1}({role})";
 
-            // 4) Now spawn (after naming)
+            // Now spawn (after naming)
             NetworkServer.AddPlayerForConnection(conn, playerGO);
 
             // Assign networkId
