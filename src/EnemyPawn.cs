@@ -198,7 +198,6 @@ public class EnemyPawn : Pawn, ITimeObject
         {
             throw new Exception("SyncObjects not yet implemented for EnemyPawn");
         }
-        Transform transform = base.transform;
         _desyncCopy = Create(NetworkPawnController, transform.position, out _, Prefab.name, navMeshAgentEnabled: false);
         EnemyPawn component = (EnemyPawn)_desyncCopy;
         component.name = name + "DESYNC_COPY_" + ++CopyId;
