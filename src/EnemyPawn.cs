@@ -189,7 +189,7 @@ public class EnemyPawn : Pawn, ITimeObject
     }
 
     /// <summary>
-    /// The copy is spawned without a nav agent, on the NoCollision layer, and in DeSynched mode,
+    /// The copy is spawned without a nav agent, on the NoCollision layer, and in Desynch mode,
     /// and gets a numbered name. Only desync copies are supported.
     /// </summary>
     protected override void CreateCopy(TimeObjectType timeObjectType)
