@@ -8,7 +8,7 @@ namespace Desynched.AI
     [CreateAssetMenu(menuName = "AI/Decisions/AlwaysTrue")]
     public class AlwaysTrueDecision : Decision
     {
-        public override bool Decide(StateController state, float deltaTime)
+        public override bool Decide(StateController controller, float deltaTime)
         {
             return true;
         }
