@@ -41,8 +41,7 @@ public class Drone_MoveAroundPlayer : Action
             distance = controller.enemyStats.attackRange + 2;
         }
 
-        Vector2 newPos = (Vector2)playerPos + new Vector2(distance * Mathf.Cos(angle), distance * Mathf.Sin(angle));
-        return newPos;
+        return (Vector2)playerPos + new Vector2(distance * Mathf.Cos(angle), distance * Mathf.Sin(angle));
     }
 
     public override void OnStateEnter(StateController controller)
