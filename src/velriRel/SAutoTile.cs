@@ -64,15 +64,15 @@ namespace velriRel
             tileData.color = Color.white;
 
             // Each direction is tested once, so each flag is added at most once; with only top and
-            // right neighbours, mask = TOP + RIGHT.
-            int mask = HasSameTileAtPosition(tileMap, location + new Vector3Int(0, 1, 0)) ? (int)SpriteFlags.TOP : 0;
-            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(1, 1, 0)) ? (int)SpriteFlags.TOPRIGHT : 0;
+            // right neighbours, mask = UP + RIGHT.
+            int mask = HasSameTileAtPosition(tileMap, location + new Vector3Int(0, 1, 0)) ? (int)SpriteFlags.UP : 0;
+            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(1, 1, 0)) ? (int)SpriteFlags.UP_RIGHT : 0;
             mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(1, 0, 0)) ? (int)SpriteFlags.RIGHT : 0;
-            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(1, -1, 0)) ? (int)SpriteFlags.BOT_RIGHT : 0;
-            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(0, -1, 0)) ? (int)SpriteFlags.BOT : 0;
-            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(-1, -1, 0)) ? (int)SpriteFlags.BOT_LEFT : 0;
+            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(1, -1, 0)) ? (int)SpriteFlags.DOWN_RIGHT : 0;
+            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(0, -1, 0)) ? (int)SpriteFlags.DOWN : 0;
+            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(-1, -1, 0)) ? (int)SpriteFlags.DOWN_LEFT : 0;
             mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(-1, 0, 0)) ? (int)SpriteFlags.LEFT : 0;
-            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(-1, 1, 0)) ? (int)SpriteFlags.TOPLEFT : 0;
+            mask += HasSameTileAtPosition(tileMap, location + new Vector3Int(-1, 1, 0)) ? (int)SpriteFlags.UP_LEFT : 0;
 
             AutoTilePattern pattern = data.GetPattern((SpriteFlags)mask);
 

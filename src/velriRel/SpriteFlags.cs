@@ -2,18 +2,17 @@ using System;
 
 namespace velriRel {
     /// <summary>
-    /// Neighbours of a tile holding the same tile, one bit each, clockwise from the top. Both
-    /// spellings of a side are the same bit.
+    /// Neighbours of a tile holding the same tile, one bit each, clockwise from the top.
     /// </summary>
     [Flags]
     public enum SpriteFlags {
-        UP = 1, TOP = UP,
-        UP_RIGHT = 2, TOPRIGHT = UP_RIGHT,
+        UP = 1,
+        UP_RIGHT = 2,
         RIGHT = 4,
-        DOWN_RIGHT = 8, BOT_RIGHT = DOWN_RIGHT,
-        DOWN = 16, BOT = DOWN,
-        DOWN_LEFT = 32, BOT_LEFT = DOWN_LEFT,
+        DOWN_RIGHT = 8,
+        DOWN = 16,
+        DOWN_LEFT = 32,
         LEFT = 64,
-        UP_LEFT = 128, TOPLEFT = UP_LEFT,
+        UP_LEFT = 128,
     }
 }
