@@ -27,7 +27,7 @@ namespace Desynched.Cam
         private static Coroutine _coroutineTransition = null;
         private static Coroutine _coroutineSync = null;
 
-        private static float _remainingTransitionTime = 0f;
+        private static float _elapsedTransitionTime = 0f;
         private static float _syncProgress = 0f;
         private static TimeMode _targetTimeMode = TimeMode.Synch;
 
@@ -68,7 +68,7 @@ namespace Desynched.Cam
         {
             // Restarting resets the transition time to zero, so a jump during a running transition
             // replays from the start in the same coroutine.
-            _remainingTransitionTime = 0f;
+            _elapsedTransitionTime = 0f;
 
             if (_coroutineTransition == null)
             {
@@ -79,15 +79,14 @@ namespace Desynched.Cam
 
         private static IEnumerator Transition()
         {
-            // The name is misleading: this counts elapsed time, not remaining time. Progress goes
-            // from 0 to 1 over 0.5 s.
-            while (_remainingTransitionTime < TRANSITION_DURATION)
+            // Progress goes from 0 to 1 over 0.5 s.
+            while (_elapsedTransitionTime < TRANSITION_DURATION)
             {
                 yield return null;
 
-                _remainingTransitionTime += UnityEngine.Time.deltaTime;
+                _elapsedTransitionTime += UnityEngine.Time.deltaTime;
 
-                var progress = Math.Min(_remainingTransitionTime / TRANSITION_DURATION, 1f);
+                var progress = Math.Min(_elapsedTransitionTime / TRANSITION_DURATION, 1f);
                 _screenRenderMat.SetFloat(TransitionProgress, progress);
             }
 
