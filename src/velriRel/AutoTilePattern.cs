@@ -60,9 +60,9 @@ namespace velriRel {
 
 
             // Overflow wraps in C#'s default unchecked context. The result is only used as a seed.
-            int lastRandomValue = ((posY + (posX * 721)) * (posX + posY * 8763)) ^ (posX * 97742 ^ posY * 9921); //messy hash code
+            int seed = ((posY + (posX * 721)) * (posX + posY * 8763)) ^ (posX * 97742 ^ posY * 9921); //messy hash code
             List<SpriteVariant> probabilityList = new List<SpriteVariant>();
-            System.Random rand = new System.Random(lastRandomValue);
+            System.Random rand = new System.Random(seed);
 
             // Each variant appears once per unit of probability. Weights 3 and 1 give a 4-entry
             // list and a 3 in 4 chance for the first. A total of zero leaves the list empty, and
