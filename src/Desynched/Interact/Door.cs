@@ -186,8 +186,7 @@ namespace Desynched.Interact
             
             foreach (SpriteRenderer sr in _closedDoorSpriteRenderers)
             {
-                var material = sr.material;
-                material.SetInt(TimeObjectTemplate.Desync, samePhase ? 0 : 1);
+                sr.material.SetInt(TimeObjectTemplate.Desync, samePhase ? 0 : 1);
             }
 
             if (!samePhase)
