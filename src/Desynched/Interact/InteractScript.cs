@@ -141,19 +141,19 @@ namespace Desynched.Interact
 
                     if (length > 0)
                     {
-                        bool dicInteractableIsClosest = true;
+                        bool rayHitsOnlyTarget = true;
                         for (int i = 0; i < length; i++)
                         {
                             RaycastHit2D hit = _hitResults[i];
                             if (hit.collider.gameObject != thisInteractableGO)
                             {
-                                dicInteractableIsClosest = false;
+                                rayHitsOnlyTarget = false;
                             }
                         }
 
                         // The comparison is strict, so when two objects are at the same distance
                         // the one reached first in the enumeration stays closest.
-                        if (dicInteractableIsClosest && dis < closestDis)
+                        if (rayHitsOnlyTarget && dis < closestDis)
                         {
                             hasInteractable = true;
                             
