@@ -51,9 +51,9 @@ namespace Desynched.Particles
             foreach (var pSystemPrefab in pSystemPrefabs)
             {
                 // present
-                GameObject presenSystemObj = Instantiate(pSystemPrefab, transform, false);
-                _pSystems[(pSystemPrefab.name, TimeMode.Synch)] = presenSystemObj.GetComponent<ParticleSystem>();
-                presenSystemObj.GetComponent<Renderer>().material.SetInt(DesyncEffect, 0);
+                GameObject presentSystemObj = Instantiate(pSystemPrefab, transform, false);
+                _pSystems[(pSystemPrefab.name, TimeMode.Synch)] = presentSystemObj.GetComponent<ParticleSystem>();
+                presentSystemObj.GetComponent<Renderer>().material.SetInt(DesyncEffect, 0);
                 
                 // past
                 GameObject pastSystemObj = Instantiate(pSystemPrefab, transform, false);
