@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Starts the game as play/ does, once per test: a fresh engine and its own save folder.</summary>
+/// <summary>Starts the game as play/ does, once per test: a fresh engine, the same Random draws and its own save folder.</summary>
 static class Play
 {
     /// <summary>A port of this test run's own, so runs side by side don't meet.</summary>
@@ -26,6 +26,7 @@ static class Play
         Environment.SetEnvironmentVariable("DESYNCHED_PORT", TestPort.ToString());
         Program.RealTime = false;
         StandIn.Reset();
+        UnityEngine.Random.InitState(0);   // not the clock's seed: a gun's spread draws the same in every run
         Game.Setup();
         SceneManager.LoadScene("MainMenu");
         Frames(5);
